@@ -1,0 +1,6 @@
+namespace GarleTro.WareDetection
+{
+    public static class Constants {
+        public static readonly string kSteamappsPathPart = "steam\\steamapps";
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxneVia.Client.API
+{
+	/// <summary>
+	/// Callback with no arguments and no result.
+	/// </summary>
+	public delegate void APIAction();
+}

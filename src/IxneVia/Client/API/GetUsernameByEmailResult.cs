@@ -1,0 +1,11 @@
+namespace IxneVia.Client.API
+{
+    /// <summary>
+    /// Username found for an email address.
+    /// </summary>
+    public class GetUsernameByEmailResult
+    {
+        public eAPIResult Result;
+        public string Username;
+    }
+}

@@ -1,0 +1,11 @@
+namespace IxneVia.Client.API
+{
+	/// <summary>
+	/// Implicit values 0 and 1. Appending keeps existing numbers stable.
+	/// </summary>
+	public enum eGameListStatus
+	{
+		UpToDate,
+		UpdateNeeded
+	}
+}
