@@ -13,7 +13,7 @@ namespace AllaRel
     /// straight back to the file, so a failed write leaves the cached value changed but the file
     /// not.
     /// </summary>
-    public class IxneviaInfo
+    public class IxneviaInfo : IxneviaInfoBase
     {       
         private const string k_GENERALSECTION = "General";
         private const string k_INSTALLEDVERSIONSSECTION = "InstalledVersions";

@@ -5,13 +5,6 @@ using System.Windows.Forms;
 
 namespace GarleTro.WebApp.API.DelegateHandlers
 {
-    public interface IWindowClosingController
-    {
-         bool OnQueryClosing(out bool queryUser);
-
-         void OnBeforeClosing();
-    }
-
     public class ScriptingObjectWindowDelegateHandler: IScriptingObjectWindowDelegate
     {
         private const string kJSCallbackQueryClose = "GARLETRO_EVENT_QUERY_CLOSE_WINDOW";

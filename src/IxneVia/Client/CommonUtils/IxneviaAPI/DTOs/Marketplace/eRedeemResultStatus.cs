@@ -1,0 +1,8 @@
+namespace IxneVia.Client.CommonUtils.IxneviaAPI.DTOs.Marketplace
+{
+    public enum eRedeemResultStatus
+    {
+        Success,
+        Failed
+    }
+}
