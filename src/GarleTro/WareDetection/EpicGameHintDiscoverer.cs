@@ -46,7 +46,8 @@ namespace GarleTro.WareDetection
                     }
                     catch
                     {
-                        return false;
+                        // A manifest that cannot be read is skipped; the others are still tried.
+                        continue;
                     }
                 }
 
@@ -66,7 +67,7 @@ namespace GarleTro.WareDetection
                 try
                 {
                     FileInfo fi = new FileInfo(exePath);
-                    game.InstallPath = fi.FullName;
+                    game.InstallPath = gameManifest.InstallLocation;
                     game.DateModified = DateHelper.ConvertToUnixTimestamp(fi.LastAccessTimeUtc);
                 } catch { }
 

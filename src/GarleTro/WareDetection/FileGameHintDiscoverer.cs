@@ -37,7 +37,7 @@ namespace GarleTro.WareDetection
 
                         if (subFolders.TrueForAll(dir => Directory.Exists(dir.FullName)))
                         {
-                            DirectoryInfo latestDir = subFolders.Find(dir => subFolders.TrueForAll(curDir => dir.LastAccessTimeUtc >= curDir.LastAccessTimeUtc));
+                            DirectoryInfo latestDir = subFolders.Find(dir => subFolders.TrueForAll(curDir => dir.LastWriteTimeUtc >= curDir.LastWriteTimeUtc));
                             if (latestDir != null)
                             {
                                 game.DateModified = DateHelper.ConvertToUnixTimestamp(latestDir.LastWriteTimeUtc);

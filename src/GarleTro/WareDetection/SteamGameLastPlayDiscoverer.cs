@@ -17,9 +17,9 @@ namespace GarleTro.WareDetection
                 {
                     foreach (var curDir in Directory.GetDirectories(curPath))
                     {
-                        // GetDirectories returns full paths, so a non-empty steamId must be a full
-                        // userdata folder path to match. An empty steamId accepts every user.
-                        if (!string.IsNullOrEmpty(steamId) && curDir != steamId)
+                        // Each userdata folder is named after a Steam user id. An empty steamId
+                        // accepts every user.
+                        if (!string.IsNullOrEmpty(steamId) && Path.GetFileName(curDir) != steamId)
                         {
                             continue;
                         }

@@ -55,11 +55,11 @@ namespace GarleTro.WareDetection
                 var match = regex.Match(curLine);
                 if (match.Success)
                 {
-                    // Group 1 is the yyyy-MM-dd part and group 2 the time; they are joined in that
-                    // order for ParseExact.
-                    var time = match.Groups[1].Value;
-                    var date = match.Groups[2].Value;
-                    return DateTime.ParseExact(time + " " + date, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                    // Group 1 is the yyyy-MM-dd part and group 2 the time, which the pattern lets
+                    // have one-digit fields and no seconds.
+                    var date = match.Groups[1].Value;
+                    var time = match.Groups[2].Value;
+                    return DateTime.ParseExact(date + " " + time, new[] { "yyyy-MM-dd H:m:s", "yyyy-MM-dd H:m" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
                 }
             }
             return DateTime.MinValue;
