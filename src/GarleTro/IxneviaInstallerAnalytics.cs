@@ -192,17 +192,17 @@ namespace GarleTro
 
         public void ManageCmpClicked()
         {
-            _analyticsRouter.IxneviaAPIAuditingEvent(eIxneviaAnalytics.cmp_click_manage);
+            _analyticsRouter.IxneviaAPIAuditingEvent(eIxneviaAnalytics.cmp_click_manage, null);
         }
 
         public void ManageCmpViewed()
         {
-            _analyticsRouter.IxneviaAPIAuditingEvent(eIxneviaAnalytics.cmp_view_manage);
+            _analyticsRouter.IxneviaAPIAuditingEvent(eIxneviaAnalytics.cmp_view_manage, null);
         }
 
         public void CmpDefaultChanged()
         {
-            _analyticsRouter.IxneviaAPIAuditingEvent(eIxneviaAnalytics.cmp_turn_off);
+            _analyticsRouter.IxneviaAPIAuditingEvent(eIxneviaAnalytics.cmp_turn_off, null);
         }
 
         public void CmpAcceptInstallClick(Dictionary<string, string> parameters)
@@ -386,7 +386,7 @@ namespace GarleTro
             if (_analyticsRouter.Offline)
                 return;
             _analyticsRouter.IxneviaAPIAuditingEvent(
-                silent ? eIxneviaAnalytics.installer_dotnet_not_installed_silent : eIxneviaAnalytics.installer_dotnet_not_installed_regular,
+                silent ? eIxneviaAnalytics.installer_missing_dotnet_silent : eIxneviaAnalytics.installer_missing_dotnet_nonsilent,
                 new Dictionary<string, string> { { "DotNetVersion", kRequiredDotNetVersion } });
         }
 

@@ -12,5 +12,75 @@ namespace GarleTro.Properties {
                 return defaultInstance;
             }
         }
+        
+        /// <summary>
+        ///   Another address for the install API; empty keeps the code's own.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string InstallApiUrl {
+            get {
+                return ((string)(this["InstallApiUrl"]));
+            }
+            set {
+                this["InstallApiUrl"] = value;
+            }
+        }
+        
+        /// <summary>
+        ///   Another address for the analytics counters; empty keeps the code's own.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string AnalyticsUrl {
+            get {
+                return ((string)(this["AnalyticsUrl"]));
+            }
+            set {
+                this["AnalyticsUrl"] = value;
+            }
+        }
+        
+        /// <summary>
+        ///   Another address for the queued analytics counters; empty keeps the code's own.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string AnalyticsNewUrl {
+            get {
+                return ((string)(this["AnalyticsNewUrl"]));
+            }
+            set {
+                this["AnalyticsNewUrl"] = value;
+            }
+        }
+        
+        /// <summary>
+        ///   Another address for tracking; empty keeps the code's own.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string TrackingUrl {
+            get {
+                return ((string)(this["TrackingUrl"]));
+            }
+            set {
+                this["TrackingUrl"] = value;
+            }
+        }
+        
+        /// <summary>
+        ///   Another address for the Google Analytics endpoint; empty keeps the code's own.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string GoogleAnalyticsUrl {
+            get {
+                return ((string)(this["GoogleAnalyticsUrl"]));
+            }
+            set {
+                this["GoogleAnalyticsUrl"] = value;
+            }
+        }
     }
 }

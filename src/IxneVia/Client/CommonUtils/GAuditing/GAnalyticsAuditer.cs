@@ -138,8 +138,8 @@ namespace IxneVia.Client.CommonUtils.GAuditing
             m_PreviousWindowName = title;
 
             GAPageView GAEvent = new GAPageView(
-                i_WindowName,
                 k_AuditingDomainName,
+                i_WindowName,
                 url,
                 referrer);
 
