@@ -103,6 +103,9 @@ namespace GarleTro.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("APPDATA", null);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             Registry.LocalMachine.DeleteSubKeyTree(k_Wow, false);
             Registry.LocalMachine.DeleteSubKeyTree(k_Steam, false);
             Registry.LocalMachine.DeleteSubKeyTree(k_Ubisoft, false);

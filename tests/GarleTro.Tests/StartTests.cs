@@ -39,9 +39,10 @@ namespace GarleTro.Tests
         public void LoggedLineLandsInTheLogFile()
         {
             string marker = Guid.NewGuid().ToString();
-            LogHelper.GetLogger().LogInfo("marker {0}", marker);
+            LogHelper.GetLogger(false).LogInfo("marker {0}", marker);
 
-            string logFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Ixnevia", "Log", "InstallerTrace.log");
+            string logFile = ((FileLogger)LogHelper.GetLogger()).FileName;
+            Assert.EndsWith(Path.Combine("Ixnevia", "Log", "InstallerTrace.log"), logFile);
             Assert.Contains("marker " + marker, File.ReadAllText(logFile));
         }
 
