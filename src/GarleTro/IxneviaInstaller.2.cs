@@ -1,8 +1,8 @@
 namespace GarleTro
 {
     /// <summary>
-    /// Callback given the Windows Installer package's installation result when installing finishes.
+    /// Callback given the client setup's installation result when installing finishes.
     /// </summary>
-    public delegate void InstallIxneviaMsiCallback(eIxneviaInstallationResult i_InstallationResult);
+    public delegate void InstallIxneviaSetupCallback(eIxneviaInstallationResult i_InstallationResult);
 
 }

@@ -33,6 +33,9 @@ using GarleTro.OWCommandLine;
 using MessageBox = System.Windows.Forms.MessageBox;
 using GarleTro.WareDetection;
 using GarleTro.Installers;
+using ShellLinkHelper;
+using AsyncAction = GarleTro.InternetConnectionHelper.AsyncAction;
+using IPersistFile = System.Runtime.InteropServices.ComTypes.IPersistFile;
 
 namespace GarleTro
 {
@@ -972,7 +975,7 @@ namespace GarleTro
         public void LaunchIxneviaAndCloseInstallerAsync(bool i_Silent)
         {
             LogInfo("Ixnevia setup - launching Ixnevia After Installation");
-            Analytics.InstallerFinished(FinishType);
+            Analytics.InstallerFinished(FinishType, FinishTypeInfo);
 
             using (var ts = new TaskService())
             {
@@ -1016,6 +1019,7 @@ namespace GarleTro
 
                 new AsyncAction(delegate
                 {
+                    ShuttingDown(this, EventArgs.Empty);
                     // The task is deleted only after a delay, so the scheduler has time to start
                     // it. Deletion errors are ignored.
                     Thread.Sleep(3000);
@@ -2058,7 +2062,7 @@ namespace GarleTro
                 return;
             }
 
-            var gzipPath = Path.Combine(IxneviaTempFilename.IxneviaLocalAppData, Path.GetFileName(GameListGzipUrl));
+            var gzipPath = Path.Combine(IxneviaTempFilename.IxneviaLocalAppData, Path.GetFileName(new Uri(GameListGzipUrl).AbsolutePath));
             // The output name is the archive path with ".gz" removed. CreateNew needs the
             // File.Delete above, or the second and later runs would throw.
             var outputPath = gzipPath.Replace(".gz", "");
@@ -2616,9 +2620,9 @@ namespace GarleTro
 					GlobalParamters.Experiments = installInfoResult.Experiments ?? new SerializableDictionary<string,string>();
                     if (Options.Headless)
                     {
-                        // Dictionary.Add throws if the server already sent "headless". That
-                        // exception fails the whole attempt and triggers a retry.
-                        GlobalParamters.Experiments.Add("headless", "true");
+                        // The indexer keeps a "headless" the server already sent from failing
+                        // the attempt.
+                        GlobalParamters.Experiments["headless"] = "true";
                         Logger.LogInfo("Add headless experiment");
                     }
                     if (Options.TestCMP)

@@ -8,7 +8,8 @@ It listens on 127.0.0.1 only. Its answers are computed from the folder it serves
   POST /installer/installinfo  the setup package IxneviaSetup.7z (URL, MD5, SHA1), the version in
                                version.txt, one bundled app per apps/<uid>.opk, main.html as the
                                main page when present
-  GET  /installer/gamelist     the URL of gameslist.gz when present, else an empty URL
+                               and the experiments in experiments.json when present
+  GET  /installer/gamelist     the URL of gameslist.gz (version 1) when present, else an empty URL
   GET  /files/<path>           the file itself
 Every request to /counter, /stats and /__utm.gif (and to the install API) is recorded as one JSON
 line in the record file: {"path": ..., "query": ..., "body": ...}.
@@ -56,6 +57,10 @@ class Handler(BaseHTTPRequestHandler):
         self.end_headers()
         self.wfile.write(data)
 
+    def experiments(self):
+        path = os.path.join(self.server.files, "experiments.json")
+        return json.load(open(path)) if os.path.isfile(path) else {}
+
     def install_info(self):
         files = self.server.files
         setup = os.path.join(files, "IxneviaSetup.7z")
@@ -76,7 +81,7 @@ class Handler(BaseHTTPRequestHandler):
             "UpdateVersionInfo64Bit": {"Version": version, "FullSetup": {
                 "Url": self.file_url("IxneviaSetup.7z"), "Md5": digest(setup, "md5"), "SHA1": digest(setup, "sha1")}},
             "BundledApps": apps,
-            "Experiments": {},
+            "Experiments": self.experiments(),
             "MainPageUrl": self.file_url("main.html") if os.path.isfile(main_page) else None,
             "MainPageData": [],
             "GaId": "UA-00000000-1",
@@ -92,7 +97,7 @@ class Handler(BaseHTTPRequestHandler):
         if path == "/installer/gamelist":
             self.record(None)
             games = os.path.join(self.server.files, "gameslist.gz")
-            url = self.file_url("gameslist.gz") if os.path.isfile(games) else ""
+            url = self.file_url("gameslist.gz") + "?version=1" if os.path.isfile(games) else ""
             return self.answer(200, {"Result": 1, "GameListVersion": 1, "GameListGzipURL": url})
         if path.endswith("/__utm.gif"):
             self.record(None)

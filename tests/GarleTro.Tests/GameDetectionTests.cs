@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GarleTro.WareDetection;
 using IxneVia.Client.CommonUtils.Utils;
 using Microsoft.Win32;
@@ -33,6 +34,10 @@ namespace GarleTro.Tests
 
         public GameDetectionMachine()
         {
+            // The discoverers cache what they found for the process; other tests may have run
+            // detection on this process before the machine was made up.
+            typeof(SteamGameHintDiscoverer).GetField("_steamGamesFolders", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(EpicGameHintDiscoverer).GetField("manifestPaths", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Environment.SetEnvironmentVariable("APPDATA", Dir("appdata"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Dir("config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Dir("data"));

@@ -172,13 +172,13 @@ namespace IxneVia.Client.API
             {
                 HttpWebResponse response = ex.Response as HttpWebResponse;
                 o_Failure = response != null && (int)response.StatusCode >= 400 && (int)response.StatusCode < 500 ? eAPIResult.ClientSideError : eAPIResult.Error;
-                s_Logger.LogWarning("Call to {0} failed: {1}", i_Url, ex.Message);
+                s_Logger.LogWarning("Call to " + i_Url + " failed: " + ex.Message);
                 return null;
             }
             catch (Exception ex) when (ex is IOException || ex is NotSupportedException || ex is UriFormatException)
             {
                 o_Failure = eAPIResult.ClientSideError;
-                s_Logger.LogWarning("Call to {0} failed: {1}", i_Url, ex.Message);
+                s_Logger.LogWarning("Call to " + i_Url + " failed: " + ex.Message);
                 return null;
             }
         }
