@@ -12,7 +12,7 @@ using System.Windows.Forms;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using GarleTro.CommandLine;
+using GarleTro.OWCommandLine;
 using GarleTro.Culture;
 using GarleTro.Enums;
 using GarleTro.Helpers;
@@ -35,10 +35,10 @@ namespace GarleTro
         internal Enums.eInstallerErrorCode LastInstallerErrorCode;
         private Dictionary<Control, Font> m_ControlsOriginalFonts = new Dictionary<Control, Font>();
         private static readonly ILogger s_Logger = LogHelper.GetLogger(false);
-        private CommandLine.Options _options;
+        private Options _options;
         internal IxneviaInstaller Installer;
 
-        public InstallerWindowNativeView(CommandLine.Options options)
+        public InstallerWindowNativeView(Options options)
         {
             _options = options;
             Installer = new IxneviaInstaller(_options);
@@ -183,7 +183,7 @@ namespace GarleTro
         {
             if (m.Msg == WM_USER)
             {
-                if (Installer != null && IxneviaInstaller.IsSilentInstall)
+                if (Installer != null && Installer.IsSilentInstall)
                     Program.OpenIxneviaInstallerWindow();
             }
             base.WndProc(ref m);
@@ -213,10 +213,10 @@ namespace GarleTro
         {
             panelTopContainer.Invoke(new SomeAction(() =>
                 {
-                    Installer.TargetPath = panelOptions.TargetPath;
-                    Installer.LaunchOnWindowsStarts = panelOptions.ShouldLaunchWhenWindowsStarts;
-                    Installer.CreateIxneviaDesktopShortcut = panelOptions.ShouldCreateDesktopShortcut;
-                    Installer.CleanPreviousSettings = panelOptions.ShouldCleanBeforeInstallation;
+                    Installer.GlobalParamters.TargetPath = panelOptions.TargetPath;
+                    Installer.GlobalParamters.LaunchOnWindowsStarts = panelOptions.ShouldLaunchWhenWindowsStarts;
+                    Installer.GlobalParamters.CreateIxneviaDesktopShortcut = panelOptions.ShouldCreateDesktopShortcut;
+                    Installer.GlobalParamters.CleanPreviousSettings = panelOptions.ShouldCleanBeforeInstallation;
                     Installer.StartInstallationProcess(new InstallIxneviaSetupCallback(installIxneviaSetupCallback));
                 }));
         }
@@ -396,7 +396,7 @@ namespace GarleTro
                             // is found, the comparison with the setup version is not -1, and the
                             // run is interactive. If the user declines, the state returns to Idle
                             // and the buttons are restored.
-                            if (!string.IsNullOrEmpty(clientVersion) && result != -1 && !IxneviaInstaller.IsSilentInstall)
+                            if (!string.IsNullOrEmpty(clientVersion) && result != -1 && !Installer.IsSilentInstall)
                             {
                                 isOk = openErrorMessage(Enums.eInstallerErrorCode.IxneviaAlreadyInstalledError);
                                 LogInfo("Another version of this product is already installed: " + clientVersion);
@@ -438,7 +438,7 @@ namespace GarleTro
                 case eInstallerState.SetupInstalled:
                     // For a .NET setup the prerequisite check runs before the post-installation
                     // step starts.
-                    if (IxneviaInstaller.IsdotNetSetup)
+                    if (Installer.IsdotNetSetup)
                         CheckForPrerequisite();
                     Installer.StartPostInstallationState();
                     break;
@@ -463,7 +463,7 @@ namespace GarleTro
         {
             if (!m_InstallerCanExitsFreely)
             {
-                if (!Installer.IxneviaInstallationIsInProgress && !IxneviaInstaller.IsSilentInstall && openErrorMessage(Enums.eInstallerErrorCode.ExitBeforeInstallationCompletedError))
+                if (!Installer.IxneviaInstallationIsInProgress && !Installer.IsSilentInstall && openErrorMessage(Enums.eInstallerErrorCode.ExitBeforeInstallationCompletedError))
                 {
                     // Keeps any reason already recorded, such as a download or install failure.
                     // Only a still-empty reason becomes "cancelled before download".
@@ -607,20 +607,20 @@ namespace GarleTro
 
         private void CheckForPrerequisite()
         {
-            if(!IxneviaInstaller.IsdotNetSetup)
+            if(!Installer.IsdotNetSetup)
             {
                 LogInfo("CheckForPrerequisite Skip (due to 3.5)");
                 return;
             }
             // TestDotNet forces this path even when the prerequisite is present. Interactive runs
             // show the prerequisite dialog; silent runs start the .NET installation themselves.
-            if (!IxneviaInstaller.IsDotNetVersionStandsForPrerequisite() || _options.TestDotNet)
+            if (!Installer.IsDotNetVersionStandsForPrerequisite() || _options.TestDotNet)
             {
-                Installer.Analytics.DotNetMissing(IxneviaInstaller.IsSilentInstall);
+                Installer.Analytics.DotNetMissing(Installer.IsSilentInstall);
                 LogInfo("DotNetVersionStandsForPrerequisite error");
                 try
                 {
-                    if (!IxneviaInstaller.IsSilentInstall)
+                    if (!Installer.IsSilentInstall)
                     {
                         panelTopContainer.Invoke(new SomeAction(() =>
                                                                     {
@@ -631,7 +631,7 @@ namespace GarleTro
                 catch { }
                 openErrorMessageAsync(Enums.eInstallerErrorCode.DotNetPrerequisitesError);
                 // Only silent runs launch the .NET installation from here.
-                if (IxneviaInstaller.IsSilentInstall)
+                if (Installer.IsSilentInstall)
                 {
                     Installer.LaunchDotNetInstallation();
                 }
@@ -640,7 +640,7 @@ namespace GarleTro
 
         private void switchInstallerGUIToDownloadMode()
         {
-            if (!IxneviaInstaller.IsdotNetSetup && !IxneviaInstaller.IsDotNetVersionStandsForPrerequisite())
+            if (!Installer.IsdotNetSetup && !Installer.IsDotNetVersionStandsForPrerequisite())
             {
                 LogInfo("DotNetVersionStandsForPrerequisite error");
                 openErrorMessageAsync(Enums.eInstallerErrorCode.DotNetPrerequisitesError);
@@ -737,7 +737,7 @@ namespace GarleTro
         /// </summary>
         public void ShowFromTray()
         {
-            IxneviaInstaller.IsSilentInstall = false;
+            Installer.IsSilentInstall = false;
             if (LastInstallerErrorCode != Enums.eInstallerErrorCode.NoError)
             {
                 openErrorMessageAsync(LastInstallerErrorCode);
@@ -800,7 +800,7 @@ namespace GarleTro
         private bool openErrorMessage(Enums.eInstallerErrorCode i_InstallerErrorCode)
         {
             bool shouldContinue = true;
-            if (!IxneviaInstaller.IsSilentInstall)
+            if (!Installer.IsSilentInstall)
             {
                 shouldContinue = MessageBoxWindowNative.OpenErrorWindow(i_InstallerErrorCode, Installer);
             }
@@ -809,7 +809,7 @@ namespace GarleTro
 
         internal bool openErrorMessageAsync(Enums.eInstallerErrorCode i_InstallerErrorCode)
         {
-            if (!IxneviaInstaller.IsSilentInstall)
+            if (!Installer.IsSilentInstall)
             {
                 MessageBoxWindowNative.OpenErrorWindowAsync(i_InstallerErrorCode, panelTopContainer, Installer);
                 return true;
@@ -847,9 +847,9 @@ namespace GarleTro
         {
             // The flag is switched so the prerequisite dialog is shown in both of its variants,
             // then later dialogs run with it off.
-            IxneviaInstaller.IsdotNetSetup = true;
+            Installer.IsdotNetSetup = true;
             MessageBoxWindowNative.OpenErrorWindowAsync(Enums.eInstallerErrorCode.DotNetPrerequisitesError, panelTopContainer, Installer);
-            IxneviaInstaller.IsdotNetSetup = false;
+            Installer.IsdotNetSetup = false;
             MessageBoxWindowNative.OpenErrorWindowAsync(Enums.eInstallerErrorCode.ServerConnectionError, panelTopContainer, Installer);
             MessageBoxWindowNative.OpenErrorWindowAsync(Enums.eInstallerErrorCode.GeneralInstallationError, panelTopContainer, Installer);
             MessageBoxWindowNative.OpenErrorWindowAsync(Enums.eInstallerErrorCode.DotNetPrerequisitesError, panelTopContainer, Installer);

@@ -48,7 +48,7 @@ namespace GarleTro
 		internal const bool V_SilentMode = true;      
         private OWCommandLine.Options _options;
         public InstallerParamters GlobalParamters { get; private set; } = new InstallerParamters();
-        public bool IsdotNetSetup { get; private set; } = true;
+        public bool IsdotNetSetup { get; set; } = true;
 
         private object m_SyncObject = new object();
 
@@ -977,7 +977,7 @@ namespace GarleTro
             LogInfo("Ixnevia setup - launching Ixnevia After Installation");
             Analytics.InstallerFinished(FinishType, FinishTypeInfo);
 
-            using (var ts = new TaskService())
+            using (var ts = TryCreateTaskService())
             {
                 string ixneviaProcess = k_IxneviaLauncher;
                 string arguments = string.Empty;
@@ -1027,7 +1027,7 @@ namespace GarleTro
                     {
                         if ((!i_Silent || !m_NoAutoLaunch) && use_task)
                         {
-                            using (var ts2 = new TaskService())
+                            using (var ts2 = TryCreateTaskService())
                                 ts2.RootFolder.DeleteTask("RunOW");
                         }
                     }
@@ -1048,6 +1048,29 @@ namespace GarleTro
                     }
 
                 }).BeginInvoke(null, null);
+            }
+        }
+
+        /// <summary>
+        /// The Task Scheduler, or null where it cannot be had; launching through a null one fails
+        /// in LauchIxneviaAsViaTask's catch and falls back to a plain process start. Off Windows
+        /// the library is not touched at all: its half-built instance would fail again when
+        /// finalized.
+        /// </summary>
+        private static TaskService TryCreateTaskService()
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return null;
+            }
+            try
+            {
+                return new TaskService();
+            }
+            catch (Exception ex)
+            {
+                s_Logger.LogErrorEx("Task Scheduler unavailable.", ex);
+                return null;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Windows.Forms;
 using IxneVia.Client.CommonUtils.Logging;
 using GarleTro.OWCommandLine;
 using GarleTro.Tagging;
@@ -10,12 +11,46 @@ namespace GarleTro
     public static class Program
     {
         private static readonly ILogger s_Logger = LogHelper.GetLogger();
+        private static InstallerWindowNativeView s_NativeView;
 
+        /// <summary>
+        /// Silent, offline and headless runs go to the native view, which installs with its window
+        /// minimized and out of the taskbar; the application ends when the installer exits.
+        /// </summary>
         [STAThread]
         public static void Main(string[] args)
         {
-            Options options = ParseCommandLine(args);
             s_Logger.LogInfo("Installer started: {0}", string.Join(" ", args));
+            Options options = ParseCommandLine(args);
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            if (options.Silent || options.Offline || options.Headless)
+            {
+                s_NativeView = new InstallerWindowNativeView(options);
+                // The view marshals every state change to its window, so the window's handle must
+                // exist before the installer starts.
+                IntPtr handle = s_NativeView.Handle;
+                // Once the client is launched the view closes on its own thread, which ends the run.
+                s_NativeView.Installer.ShuttingDown += (sender, e) => s_NativeView.Exit();
+                s_NativeView.StartInstallProcess();
+                Application.Run(s_NativeView);
+            }
+        }
+
+        /// <summary>
+        /// Brings the native view's window up from a silent run, showing any error it kept.
+        /// </summary>
+        public static void OpenIxneviaInstallerWindow()
+        {
+            s_NativeView?.BeginInvoke(new Action(() =>
+            {
+                s_NativeView.ShowInTaskbar = true;
+                s_NativeView.WindowState = FormWindowState.Normal;
+                s_NativeView.Visible = true;
+                s_NativeView.Activate();
+                s_NativeView.ShowFromTray();
+            }));
         }
 
         /// <summary>

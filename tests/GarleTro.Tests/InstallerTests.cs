@@ -23,6 +23,8 @@ namespace GarleTro.Tests
 
         public InstallServer()
         {
+            if (Directory.Exists(ProgramData))
+                Directory.Delete(ProgramData, true);
             Process.Start(new ProcessStartInfo("bash", string.Format("\"{0}\" \"{1}\" 2.0.0.0", Path.Combine(VendorServer.RepositoryRoot, "stubs", "make_setup_package.sh"), Server.Files)) { UseShellExecute = false }).WaitForExit();
             Directory.CreateDirectory(Path.Combine(Server.Files, "apps"));
             using (var app = new Ionic.Zip.ZipFile())

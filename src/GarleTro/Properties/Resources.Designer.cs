@@ -55,5 +55,35 @@ namespace GarleTro.Properties {
                 return ((byte[])(obj));
             }
         }
+    
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static global::System.Drawing.Bitmap OptionsIcon {
+            get {
+                object obj = ResourceManager.GetObject("OptionsIcon", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static global::System.Drawing.Bitmap OptionsBackIcon {
+            get {
+                object obj = ResourceManager.GetObject("OptionsBackIcon", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string: the welcome page of the native view.
+        /// </summary>
+        internal static string InstallerClientPage {
+            get {
+                return ResourceManager.GetString("InstallerClientPage", resourceCulture);
+            }
+        }
     }
 }

@@ -16,7 +16,7 @@ namespace GarleTro.Properties {
         /// <summary>
         ///   Another address for the install API; empty keeps the code's own.
         /// </summary>
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string InstallApiUrl {
             get {
@@ -30,7 +30,7 @@ namespace GarleTro.Properties {
         /// <summary>
         ///   Another address for the analytics counters; empty keeps the code's own.
         /// </summary>
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string AnalyticsUrl {
             get {
@@ -44,7 +44,7 @@ namespace GarleTro.Properties {
         /// <summary>
         ///   Another address for the queued analytics counters; empty keeps the code's own.
         /// </summary>
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string AnalyticsNewUrl {
             get {
@@ -58,7 +58,7 @@ namespace GarleTro.Properties {
         /// <summary>
         ///   Another address for tracking; empty keeps the code's own.
         /// </summary>
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string TrackingUrl {
             get {
@@ -72,7 +72,7 @@ namespace GarleTro.Properties {
         /// <summary>
         ///   Another address for the Google Analytics endpoint; empty keeps the code's own.
         /// </summary>
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string GoogleAnalyticsUrl {
             get {

@@ -1,0 +1,103 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace GarleTro.Tests
+{
+    /// <summary>
+    /// The start command as a user runs it: GarleTro.exe under Mono (the window under Xvfb), its
+    /// settings pointed at the stand-in server.
+    /// </summary>
+    public class ProgramRunTests : IClassFixture<InstallServer>
+    {
+        private readonly InstallServer m_Machine;
+
+        public ProgramRunTests(InstallServer machine)
+        {
+            m_Machine = machine;
+        }
+
+        /// <summary>
+        /// Runs a copy of the program whose settings point at the server URL; returns the exit code.
+        /// </summary>
+        private int Run(string serverUrl, string programFiles, params string[] args)
+        {
+            // A client the setup recorded earlier would be installed over instead.
+            File.Delete(Path.Combine(m_Machine.ProgramData, "Setup", "SetupInfo.ini"));
+            string app = Path.Combine(Path.GetTempPath(), "app" + Guid.NewGuid().ToString("N"));
+            string built = Path.Combine(VendorServer.RepositoryRoot, "src", "GarleTro", "bin", "Debug", "net48");
+            Directory.CreateDirectory(app);
+            foreach (string file in Directory.GetFiles(built))
+                File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
+            string config = Path.Combine(app, "GarleTro.exe.config");
+            string text = File.ReadAllText(config);
+            foreach (string name in new[] { "InstallApiUrl", "AnalyticsUrl", "AnalyticsNewUrl", "TrackingUrl", "GoogleAnalyticsUrl" })
+                text = Regex.Replace(text, "(<setting name=\"" + name + "\" serializeAs=\"String\">\\s*)<value\\s*/>",
+                    "$1<value>" + serverUrl + (name == "GoogleAnalyticsUrl" ? "__utm.gif" : "") + "</value>");
+            File.WriteAllText(config, text);
+
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "GarleTro.exe") + "\" " + string.Join(" ", args.Select(arg => "\"" + arg + "\"")))
+            {
+                UseShellExecute = false
+            };
+            start.EnvironmentVariables["PROGRAMFILES(X86)"] = programFiles;
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process process = Process.Start(start))
+            {
+                Assert.True(process.WaitForExit(120000), "The installer did not exit");
+                return process.ExitCode;
+            }
+        }
+
+        private static string FirstRunXml
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Ixnevia", "FirstRun.xml"); }
+        }
+
+        [Fact]
+        public void SilentRunInstallsLaunchesTheClientAndExits()
+        {
+            string programFiles = Path.Combine(Path.GetTempPath(), "pf" + Guid.NewGuid().ToString("N"));
+
+            Assert.Equal(0, Run(m_Machine.Server.Url, programFiles, "Channel=Beta&Partner=12", "-silent"));
+
+            Assert.Equal("Ixnevia.exe\t-silent -ixneviasilent -frominstaller", File.ReadAllLines(Path.Combine(programFiles, "Ixnevia", "launches.txt")).Single());
+            Assert.Contains("<UID>testapp</UID>", File.ReadAllText(FirstRunXml));
+            m_Machine.Server.WaitForRecord(r => (string)r["path"] == "/counter" && (string)r["body"]["counterName"] == "Silent_Finish_InstalledSuccesfully");
+        }
+
+        [Fact]
+        public void HeadlessRunAddsTheHeadlessExperiment()
+        {
+            string programFiles = Path.Combine(Path.GetTempPath(), "pf" + Guid.NewGuid().ToString("N"));
+            string experiments = Path.Combine(m_Machine.Server.Files, "experiments.json");
+            File.WriteAllText(experiments, "{ \"headless\": \"true\", \"onboarding\": \"b\" }");
+            try
+            {
+                Assert.Equal(0, Run(m_Machine.Server.Url, programFiles, "Channel=Beta&Partner=12", "-headless", "-apiurloverride=" + m_Machine.Server.Url));
+            }
+            finally
+            {
+                File.Delete(experiments);
+            }
+
+            Assert.Equal("Ixnevia.exe\t-silent -ixneviasilent -frominstaller", File.ReadAllLines(Path.Combine(programFiles, "Ixnevia", "launches.txt")).Single());
+            string firstRun = File.ReadAllText(FirstRunXml);
+            Assert.Contains("<string>headless</string>", firstRun);
+            Assert.Contains("<string>onboarding</string>", firstRun);
+        }
+
+        [Fact]
+        public void SilentRunWithTheServerDownEndsWithoutInstalling()
+        {
+            string programFiles = Path.Combine(Path.GetTempPath(), "pf" + Guid.NewGuid().ToString("N"));
+
+            Run("http://127.0.0.1:" + VendorServer.FreePort() + "/", programFiles, "Channel=Beta&Partner=12", "-silent");
+
+            Assert.False(Directory.Exists(Path.Combine(programFiles, "Ixnevia")));
+        }
+    }
+}
