@@ -921,8 +921,9 @@ namespace GarleTro
             {
                 eIxneviaInstallationResult setupResult = eIxneviaInstallationResult.NotInstalled;
                 // The target path is quoted as part of the whole "/TargetDir=" switch, so a
-                // Program Files path with spaces stays one argument.
-                var setupInstallArgs = "/S \"/TargetDir=" + m_IxneviaTargetDir + "\" ";
+                // Program Files path with spaces stays one argument. Its closing backslash is
+                // dropped, or it would escape the closing quote.
+                var setupInstallArgs = "/S \"/TargetDir=" + m_IxneviaTargetDir.TrimEnd('\\') + "\" ";
                 launchSetup(setupInstallArgs, steupPath, out m_SetupProcess);
                 Analytics.InstallingSetup();
                 // The wait is 360 s, plus 600000 ms (ten minutes) when the .NET 4.8 check failed.
@@ -3229,6 +3230,8 @@ namespace GarleTro
                     {
                         CollectOffLineApp(apps, sourceDirectory, app, appDataTempFolder);
                     }
+                    // The apps are handed on in apps; installBundledApps adds them back once.
+                    frd.AppsToInstall.Clear();
                 }
             }
             catch (Exception ex)
@@ -3577,6 +3580,11 @@ namespace GarleTro
                 return;
             }
             CreateStartMenuShortcuts(copiedInstallerFilename);
+            RegisterInstallerToRunOnceOnStartup(copiedInstallerFilename);
+            if (GlobalParamters.CreateIxneviaDesktopShortcut)
+            {
+                SetDesktopShortcut();
+            }
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace GarleTro
 
         /// <summary>
         /// Silent, offline and headless runs go to the native view, which installs with its window
-        /// minimized and out of the taskbar; the application ends when the installer exits.
+        /// hidden; the application ends when the view closes.
         /// </summary>
         [STAThread]
         public static void Main(string[] args)
@@ -25,7 +25,11 @@ namespace GarleTro
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            if (options.Silent || options.Offline || options.Headless)
+            if (options.CompleteOfflineInstallation)
+            {
+                IxneviaInstaller.CompleteOfflineInstallation();
+            }
+            else if (options.Silent || options.Offline || options.Headless)
             {
                 s_NativeView = new InstallerWindowNativeView(options);
                 // The view marshals every state change to its window, so the window's handle must
@@ -33,8 +37,9 @@ namespace GarleTro
                 IntPtr handle = s_NativeView.Handle;
                 // Once the client is launched the view closes on its own thread, which ends the run.
                 s_NativeView.Installer.ShuttingDown += (sender, e) => s_NativeView.Exit();
+                s_NativeView.FormClosed += (sender, e) => Application.ExitThread();
                 s_NativeView.StartInstallProcess();
-                Application.Run(s_NativeView);
+                Application.Run();
             }
         }
 

@@ -65,13 +65,13 @@ namespace ObroLor
 
         /// <summary>
         /// The target folder starts as the installer's default: the existing install, else
-        /// Program Files. It is shown, as folders are, without a closing separator.
+        /// Program Files.
         /// </summary>
         public void initIxneviaTargetPath()
         {
             InstallerWindowNativeView view = m_Owner as InstallerWindowNativeView;
             if (view != null && view.Installer != null)
-                TargetPath = view.Installer.DefaultInstallLocation.TrimEnd('\\', '/');
+                TargetPath = view.Installer.DefaultInstallLocation;
         }
 
         public void applyInstallerSkin()

@@ -27,11 +27,24 @@ namespace GarleTro.Tests
         {
             // A client the setup recorded earlier would be installed over instead.
             File.Delete(Path.Combine(m_Machine.ProgramData, "Setup", "SetupInfo.ini"));
+            return RunApp(NewApp(), serverUrl, programFiles, args);
+        }
+
+        /// <summary>
+        /// A folder holding a copy of the built program.
+        /// </summary>
+        private static string NewApp()
+        {
             string app = Path.Combine(Path.GetTempPath(), "app" + Guid.NewGuid().ToString("N"));
             string built = Path.Combine(VendorServer.RepositoryRoot, "src", "GarleTro", "bin", "Debug", "net48");
             Directory.CreateDirectory(app);
             foreach (string file in Directory.GetFiles(built))
                 File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
+            return app;
+        }
+
+        private static int RunApp(string app, string serverUrl, string programFiles, params string[] args)
+        {
             string config = Path.Combine(app, "GarleTro.exe.config");
             string text = File.ReadAllText(config);
             foreach (string name in new[] { "InstallApiUrl", "AnalyticsUrl", "AnalyticsNewUrl", "TrackingUrl", "GoogleAnalyticsUrl" })
@@ -39,7 +52,7 @@ namespace GarleTro.Tests
                     "$1<value>" + serverUrl + (name == "GoogleAnalyticsUrl" ? "__utm.gif" : "") + "</value>");
             File.WriteAllText(config, text);
 
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "GarleTro.exe") + "\" " + string.Join(" ", args.Select(arg => "\"" + arg + "\"")))
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "GarleTro.exe") + "\" " + string.Join(" ", args.Select(arg => "\"" + arg.Replace("{app}", app) + "\"")))
             {
                 UseShellExecute = false
             };
@@ -98,6 +111,84 @@ namespace GarleTro.Tests
             Run("http://127.0.0.1:" + VendorServer.FreePort() + "/", programFiles, "Channel=Beta&Partner=12", "-silent");
 
             Assert.False(Directory.Exists(Path.Combine(programFiles, "Ixnevia")));
+        }
+
+        /// <summary>
+        /// An offline installer folder: the program, the setup and client stand-ins, FirstRun.xml
+        /// and the app it lists.
+        /// </summary>
+        private static string NewOfflineFolder(bool withSetup)
+        {
+            string app = NewApp();
+            string stubs = Path.Combine(VendorServer.RepositoryRoot, "stubs");
+            if (withSetup)
+                File.Copy(Path.Combine(stubs, "IxneviaSetup", "bin", "Debug", "net48", "IxneviaSetup.exe"), Path.Combine(app, "IxneviaSetup.exe"));
+            File.Copy(Path.Combine(stubs, "IxneviaClient", "bin", "Debug", "net48", "Ixnevia.exe"), Path.Combine(app, "Ixnevia.exe"));
+            File.WriteAllText(Path.Combine(app, "version.txt"), "4.0.0.0");
+            using (var opk = new Ionic.Zip.ZipFile())
+            {
+                opk.AddEntry("manifest.json", "{ \"UID\": \"offapp\" }");
+                opk.Save(Path.Combine(app, "offapp.opk"));
+            }
+            File.WriteAllText(Path.Combine(app, "FirstRun.xml"),
+                "<?xml version=\"1.0\"?><FirstRunData><PartnerId>33</PartnerId><AppsToInstall><BundledApp><UID>offapp</UID><OpkPath>offapp.opk</OpkPath></BundledApp></AppsToInstall></FirstRunData>");
+            return app;
+        }
+
+        private static void AssertFirstRunListsTheOfflineAppOnce()
+        {
+            string firstRun = File.ReadAllText(FirstRunXml);
+            Assert.Single(Regex.Matches(firstRun, "<UID>offapp</UID>").Cast<Match>());
+            Assert.Contains("<FailedDownload>false</FailedDownload>", firstRun);
+        }
+
+        [Fact]
+        public void OfflineRunInstallsFromTheFolder()
+        {
+            File.Delete(Path.Combine(m_Machine.ProgramData, "Setup", "SetupInfo.ini"));
+            File.Delete(FirstRunXml);
+            string programFiles = Path.Combine(Path.GetTempPath(), "pf" + Guid.NewGuid().ToString("N"));
+            string down = "http://127.0.0.1:" + VendorServer.FreePort() + "/";
+
+            Assert.Equal(0, RunApp(NewOfflineFolder(true), down, programFiles, "Partner=33", "-offline", "-silent", "-setuppath={app}/GarleTro.exe"));
+
+            Assert.Equal("Ixnevia.exe\t-silent -ixneviasilent -frominstaller", File.ReadAllLines(Path.Combine(programFiles, "Ixnevia", "launches.txt")).Single());
+            AssertFirstRunListsTheOfflineAppOnce();
+        }
+
+        [Fact]
+        public void OfflineRunWithoutTheSetupInstallsOnline()
+        {
+            File.Delete(Path.Combine(m_Machine.ProgramData, "Setup", "SetupInfo.ini"));
+            string programFiles = Path.Combine(Path.GetTempPath(), "pf" + Guid.NewGuid().ToString("N"));
+
+            Assert.Equal(0, RunApp(NewOfflineFolder(false), m_Machine.Server.Url, programFiles, "Partner=33", "-offline", "-silent", "-setuppath={app}/GarleTro.exe", "-apiurloverride=" + m_Machine.Server.Url));
+
+            Assert.True(Directory.Exists(Path.Combine(programFiles, "Ixnevia", "2.0.0.0")));
+            Assert.Single(File.ReadAllLines(Path.Combine(programFiles, "Ixnevia", "launches.txt")));
+        }
+
+        [Fact]
+        public void SystemAccountRunStagesTheInstallerAndCompletionFinishesIt()
+        {
+            File.Delete(Path.Combine(m_Machine.ProgramData, "Setup", "SetupInfo.ini"));
+            File.Delete(FirstRunXml);
+            string programFiles = Path.Combine(Path.GetTempPath(), "pf" + Guid.NewGuid().ToString("N"));
+            string down = "http://127.0.0.1:" + VendorServer.FreePort() + "/";
+
+            Assert.Equal(0, RunApp(NewOfflineFolder(true), down, programFiles, "Partner=33", "-offline", "-silent", "-runassystemaccount", "-setuppath={app}/GarleTro.exe"));
+
+            string staged = Path.Combine(m_Machine.ProgramData, "Setup", "installer");
+            Assert.True(File.Exists(Path.Combine(staged, "GarleTro.exe")));
+            Assert.True(File.Exists(Path.Combine(staged, "offapp.opk")));
+            Assert.False(File.Exists(FirstRunXml));
+            Assert.False(File.Exists(Path.Combine(programFiles, "Ixnevia", "launches.txt")));
+
+            // The staged copy is run alone, as the Start-menu entry runs it.
+            Assert.Equal(0, RunApp(staged, down, programFiles, "-completeofflineinstallation"));
+
+            AssertFirstRunListsTheOfflineAppOnce();
+            Assert.Contains("OfflineInstallationComplete=true", File.ReadAllText(Path.Combine(m_Machine.ProgramData, "Setup", "SetupInfo.ini")));
         }
     }
 }

@@ -44,6 +44,7 @@ namespace GarleTro.OWCommandLine
         public bool MiniSTP { get; set; }
         public bool DebugErrorWindows { get; set; }
         public bool SimulateCrash { get; set; }
+        public bool CompleteOfflineInstallation { get; set; }
 
         /// <summary>
         /// Reads the switches; an argument that names no member is left alone.

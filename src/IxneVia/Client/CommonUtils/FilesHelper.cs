@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Ionic.Zip;
+using System.IO.Compression;
 using IxneVia.Client.CommonUtils.Logging;
 
 namespace IxneVia.Client.CommonUtils
@@ -16,11 +16,19 @@ namespace IxneVia.Client.CommonUtils
         {
             try
             {
-                using (ZipFile zip = ZipFile.Read(zipPath))
-                    zip.ExtractAll(targetDir, ExtractExistingFileAction.OverwriteSilently);
+                using (ZipArchive zip = ZipFile.OpenRead(zipPath))
+                {
+                    foreach (ZipArchiveEntry entry in zip.Entries)
+                    {
+                        string target = Path.GetFullPath(Path.Combine(targetDir, entry.FullName));
+                        Directory.CreateDirectory(Path.GetDirectoryName(target));
+                        if (entry.Name.Length > 0)
+                            entry.ExtractToFile(target, true);
+                    }
+                }
                 return true;
             }
-            catch (Exception ex) when (ex is IOException || ex is ZipException || ex is UnauthorizedAccessException)
+            catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is UnauthorizedAccessException)
             {
                 s_Logger.LogErrorEx("Unable to unpack " + zipPath, ex);
                 return false;

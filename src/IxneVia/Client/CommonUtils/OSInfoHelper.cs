@@ -55,8 +55,13 @@ namespace IxneVia.Client.CommonUtils
             }
         }
 
+        /// <summary>
+        /// True under Windows' SYSTEM account. Off Windows there is none (Mono would call root so).
+        /// </summary>
         public static bool RunningAsSystemAccount()
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return false;
             using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
                 return identity.IsSystem;
         }

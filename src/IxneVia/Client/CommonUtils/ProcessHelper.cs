@@ -8,10 +8,14 @@ namespace IxneVia.Client.CommonUtils
         private static readonly ILogger s_Logger = LogHelper.GetLogger();
 
         /// <summary>
-        /// Starts the process and logs what was started.
+        /// Starts the process and logs what was started. A working folder is given without its
+        /// closing separator (Mono cannot start a process in "dir\").
         /// </summary>
         public static Process Start(ProcessStartInfo startInfo)
         {
+            string folder = startInfo.WorkingDirectory;
+            if (!string.IsNullOrEmpty(folder) && folder != System.IO.Path.GetPathRoot(folder))
+                startInfo.WorkingDirectory = folder.TrimEnd('\\', '/');
             s_Logger.LogInfo("Starting " + startInfo.FileName + " " + startInfo.Arguments);
             return Process.Start(startInfo);
         }
