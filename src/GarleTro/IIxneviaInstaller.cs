@@ -15,6 +15,7 @@ namespace GarleTro
     {
         event EventHandler<EventArgs> ShuttingDown;
         event EventHandler<FileDownloadProgressEventArgs> FileDownloadProgressChanged;
+        event EventHandler<InstallerStateChangedEventArgs> InstallerStateChanged;
 
         IxneviaInstallerAnalytics Analytics { get; }
         Options Options { get; }
@@ -29,10 +30,16 @@ namespace GarleTro
         string DefaultInstallLocation { get; }
         bool IsAlreadyInstalled { get; }
         bool VideoEncoderSupport { get; }
+        bool IsdotNetSetup { get; }
 
         void Init();
         void InitializeInstaller(InstallIxneviaSetupCallback i_Callback = null);
+        void StartInstallationProcess(InstallIxneviaSetupCallback i_Callback);
         bool StartInstallingState(bool skipClientRunningTest, ClientRunningCallback callback = null);
+        bool StartInstallingDotNetPrerequisiteState();
+        bool StartPostInstallationState();
+        bool IsDotNetVersionStandsForPrerequisite();
+        void ExitReporting(ExitReason exitReason);
         void LaunchIxneviaAndCloseInstallerAsync(bool i_Silent);
         void ReGenerateFirstRunXmlAsync();
         void AddFailedBundledApp(string extensionId);

@@ -1,3 +1,4 @@
+using GarleTro.OWCommandLine;
 using IxneVia.Client.CommonUtils.Logging;
 using GarleTro.NormeTra;
 using GarleTro.WebApp.Manifest;

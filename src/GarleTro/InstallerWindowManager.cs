@@ -1,3 +1,4 @@
+using GarleTro.OWCommandLine;
 using GarleTro.installer_window.web_view;
 using System;
 using GarleTro.NormeTra;

@@ -1,8 +1,6 @@
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.UI.Controls;
 using GarleTro.NormeTra;
-using GarleTro.UI;
-using GarleTro.UI.Controls;
 using GarleTro.WebApp.Manifest;
 using System;
 using System.Drawing;

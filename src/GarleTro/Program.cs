@@ -15,7 +15,7 @@ namespace GarleTro
 
         /// <summary>
         /// Silent, offline and headless runs go to the native view, which installs with its window
-        /// hidden; the application ends when the view closes.
+        /// hidden; the application ends when the view closes. Every other run goes to the web view.
         /// </summary>
         [STAThread]
         public static void Main(string[] args)
@@ -40,6 +40,10 @@ namespace GarleTro
                 s_NativeView.FormClosed += (sender, e) => Application.ExitThread();
                 s_NativeView.StartInstallProcess();
                 Application.Run();
+            }
+            else
+            {
+                new InstallerWindowManager(options).Run();
             }
         }
 

@@ -190,5 +190,30 @@ namespace GarleTro.Tests
             AssertFirstRunListsTheOfflineAppOnce();
             Assert.Contains("OfflineInstallationComplete=true", File.ReadAllText(Path.Combine(m_Machine.ProgramData, "Setup", "SetupInfo.ini")));
         }
+
+        [Fact]
+        public void InteractiveRunShowsTheErrorBoxWhenTheBrowserIsTooOld()
+        {
+            string app = NewApp();
+            string log = ((IxneVia.Client.CommonUtils.Logging.FileLogger)IxneVia.Client.CommonUtils.Logging.LogHelper.GetLogger()).FileName;
+            long logLength = new FileInfo(log).Length;
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "GarleTro.exe") + "\" \"Channel=Beta&Partner=12\"") { UseShellExecute = false };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process process = Process.Start(start))
+            {
+                // The error box is modal: the program waits on it, neither hanging elsewhere nor
+                // crashing.
+                Assert.False(process.WaitForExit(8000));
+                process.Kill();
+            }
+            string written;
+            using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(logLength, SeekOrigin.Begin);
+                written = new StreamReader(stream).ReadToEnd();
+            }
+            Assert.Contains("WebBrowser control version: 4.0.0.0 is not supported", written);
+            Assert.Contains("failed to load web app - fallback to native", written);
+        }
     }
 }

@@ -2,7 +2,6 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
 using System;
 using System.IO;
-using IxneVia.Client.DataContracts.DataManager.AppCmp;
 
 namespace GarleTro.Installers
 {

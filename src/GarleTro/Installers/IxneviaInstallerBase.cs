@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
+using AsyncAction = GarleTro.InternetConnectionHelper.AsyncAction;
 
 namespace GarleTro.Installers
 {
@@ -271,7 +272,7 @@ namespace GarleTro.Installers
 
         protected void InvokShuttingDown()
         {
-            Analytics?.InstallerFinished(FinishType);
+            Analytics?.InstallerFinished(FinishType, FinishTypeInfo);
             ShuttingDown?.Invoke(this, EventArgs.Empty);
         }
         #endregion

@@ -1,7 +1,6 @@
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using GarleTro.Enums;
-using GarleTro.UI;
 
 namespace GarleTro.StateMachine
 {

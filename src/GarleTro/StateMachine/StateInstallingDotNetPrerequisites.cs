@@ -1,8 +1,7 @@
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
-using GarleTro.CommandLine;
+using GarleTro.OWCommandLine;
 using GarleTro.Enums;
-using GarleTro.Proxies;
 using ObroLor;
 
 namespace GarleTro.StateMachine
@@ -59,11 +58,11 @@ namespace GarleTro.StateMachine
       {
         // States that can be reached from the prerequisites installation state
         case eInstallerState.PostInstallation:
-          return new StatePostInstallation( _stateMachineService );
+          return new StatePostInstallation( _service );
 
         default:
           HandleUnknownState( newState );
-          return new StateIdle( _stateMachineService );
+          return new StateIdle( _service );
       }
     }
 
@@ -75,12 +74,12 @@ namespace GarleTro.StateMachine
     /// Installation is needed only for a .NET 4.5 setup, and then only when the detected version is
     /// not yet the prerequisite or options.TestDotNet forces it.
     /// </summary>
-    public static bool RequiresInstallation( Options options )
+    public static bool RequiresInstallation( IIxneviaInstaller installer, Options options )
     {
-      if (!IxneviaInstaller.IsdotNet45Setup)
+      if (!installer.IsdotNetSetup)
         return false;
 
-      if (IxneviaInstaller.IsDotNetVersionStandsForPrerequisite() && !options.TestDotNet)
+      if (installer.IsDotNetVersionStandsForPrerequisite() && !options.TestDotNet)
         return false;
 
       return true;

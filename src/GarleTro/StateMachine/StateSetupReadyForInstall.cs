@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using GarleTro.Enums;
-using GarleTro.UI;
 
 namespace GarleTro.StateMachine {
     //===========

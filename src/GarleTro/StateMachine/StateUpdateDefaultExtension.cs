@@ -1,6 +1,5 @@
 using IxneVia.Client.CommonUtils.Logging;
 using GarleTro.Enums;
-using GarleTro.UI;
 
 namespace GarleTro.StateMachine
 {

@@ -1,3 +1,4 @@
+using GarleTro.OWCommandLine;
 using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
@@ -9,7 +10,6 @@ using IxneVia.Client.CommonUtils.Utils;
 using GarleTro.Enums;
 using GarleTro.NormeTra;
 using GarleTro.Tagging;
-using GarleTro.UI;
 using GarleTro.WebApp.API.Delegates;
 
 namespace GarleTro.WebApp.API

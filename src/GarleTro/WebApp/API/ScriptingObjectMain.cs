@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
-using GarleTro.Controls;
 using GarleTro.WebApp.API;
 using GarleTro.WebApp.API.Delegates;
 

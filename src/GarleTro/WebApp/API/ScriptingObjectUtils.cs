@@ -4,9 +4,6 @@ using System.Windows.Forms;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.Utils;
-using GarleTro.MessageQueue;
-using GarleTro.MessageQueue.Messages;
-using GarleTro.UI;
 using GarleTro.WebApp.API.Delegates;
 
 namespace GarleTro.WebApp.API

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using IxneVia.Client.CommonUtils.Logging;
 using GarleTro.Enums;
 using GarleTro.StateMachine;
-using GarleTro.UI;
 using GarleTro.WebApp.API.Delegates;
 
 namespace GarleTro.WebApp.API.DelegateHandlers

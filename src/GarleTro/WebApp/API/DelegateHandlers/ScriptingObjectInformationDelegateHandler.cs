@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using IxneVia.Client.CommonUtils;
-using IxneVia.Client.CommonUtils.Communication;
 using IxneVia.Client.CommonUtils.Logging;
 using GarleTro.WebApp.API.Delegates;
 using GarleTro.OWCommandLine;

@@ -1,3 +1,4 @@
+using GarleTro.OWCommandLine;
 using GarleTro.NormeTra;
 using System.Linq;
 
