@@ -83,7 +83,7 @@ namespace GarleTro.Installers
             // start as headless
             if (Options.Headless)
             {
-                GlobalParamters.Experiments.Add("headless", "true");
+                GlobalParamters.Experiments["headless"] = "true";
                 _logger.LogInfo("Add headless experiment");
             }
 

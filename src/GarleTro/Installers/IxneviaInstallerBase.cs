@@ -55,6 +55,7 @@ namespace GarleTro.Installers
                 Options.Offline,
                 IxneviaAPI);
 
+            AnalyticsHelper.PartnerID = options.TaggedData.PartnerId ?? 0;
             Analytics = new IxneviaInstallerAnalytics(AnalyticsHelper);
 
             IxneviaAPI.MachineGuid = SettingsCommon.Basic.MachineUID.Value;
@@ -218,7 +219,7 @@ namespace GarleTro.Installers
 
         protected bool RequestInstallInfo(string apiUrlOverride = null, bool isSilent = false)
         {
-            string urlOverride = apiUrlOverride ?? Options.APIUrlOverride;
+            string urlOverride = String.IsNullOrEmpty(Options.APIUrlOverride) ? apiUrlOverride : Options.APIUrlOverride;
             return InternetConnectionHelper.WebAction(() =>
             {
                 try

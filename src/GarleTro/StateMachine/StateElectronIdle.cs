@@ -52,6 +52,7 @@ namespace GarleTro.StateMachine
         {
             switch (newState) {
                 case eInstallerState.Idle:
+                case eInstallerState.FetchingSetupLink:
                     return this;
                 case eInstallerState.Initialized:
                     return new StateInitialized(_service);

@@ -260,6 +260,9 @@ namespace GarleTro.StateMachine
             {
                 case eInstallerState.UpdateDefaultExtensions:
                     return new StateUpdateDefaultExtension(_service);
+                case eInstallerState.InstalledSuccessfully:
+                    // The Electron installer has no default-extensions step.
+                    return new StateInstalledSuccessfully(_service);
                 default:
                     HandleUnknownState(newState);
                     return new StateIdle(_service);
