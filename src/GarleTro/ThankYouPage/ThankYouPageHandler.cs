@@ -1,7 +1,6 @@
 using System;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
-using IxneVia.Client.CommonUtils.SharedFramework.DefaultBrowser;
 using System.Web;
 
 namespace GarleTro.ThankYouPage
@@ -99,7 +98,7 @@ namespace GarleTro.ThankYouPage
                 }
 
                 // builds the final url
-                _thankYouPageParams.Url = string.Format("{0}://{1}{2}?{3}", uri.Scheme, uri.Host, uri.AbsolutePath, query.ToString());
+                _thankYouPageParams.Url = string.Format("{0}?{1}{2}", uri.GetLeftPart(UriPartial.Path), query.ToString(), uri.Fragment);
 
                 _logger.LogInfo("Thank you url with query: " + _thankYouPageParams.Url);
             }
