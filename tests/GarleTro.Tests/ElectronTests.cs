@@ -5,7 +5,6 @@ using System.Threading;
 using GarleTro.Enums;
 using GarleTro.Installers;
 using GarleTro.NormeTra;
-using GarleTro.OWCommandLine;
 using GarleTro.WebApp.API;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -27,23 +26,13 @@ namespace GarleTro.Tests
             File.WriteAllBytes(Path.Combine(server.Files, "IxneviaSetup.7z"), new byte[] { 1 });
         }
 
-        private sealed class NoWindows : IInstallerWindowWebViewDelegate
-        {
-            public InstallerWindowWebView GetMainWindow() { return null; }
-            public void OnFailedToLoadWebApp() { }
-            public void OpenWindow(string windowName) { }
-            public void OpenWindowWithParams(string windowName, string argsString) { }
-        }
-
         private ScriptingObjectMain NewPage(string setupUrl, out IIxneviaInstaller installer)
         {
-            Options options = Program.ParseCommandLine(new[] { "Extension=electronapp&Name=MyApp&Partner=21", "-iszenlenex", "-zenlenexurl=" + setupUrl,
-                "-electronslientsetup", "-electronadditionalargs=--channel=beta", "-apiurloverride=" + m_Server.Url });
-            installer = IxneviaInstallerFactory.Create(options);
+            WebViewController controller;
+            WebViewTests.WindowManager manager;
+            ScriptingObjectMain page = WebViewTests.OpenPage(new[] { "Extension=electronapp&Name=MyApp&Partner=21", "-iszenlenex", "-zenlenexurl=" + setupUrl,
+                "-electronslientsetup", "-electronadditionalargs=--channel=beta", "-apiurloverride=" + m_Server.Url }, out installer, out controller, out manager);
             Assert.IsType<ElectronInstaller>(installer);
-            var controller = new WebViewController(new NoWindows(), options, installer);
-            ScriptingObjectMain page = controller.CreateScriptingObject(new InstallerWindowWebView(options, installer, new NoWindows()));
-            SynchronizationContext.SetSynchronizationContext(null);
             return page;
         }
 

@@ -25,7 +25,7 @@ namespace GarleTro.Tests
             m_Machine = machine;
         }
 
-        private sealed class WindowManager : IInstallerWindowWebViewDelegate
+        internal sealed class WindowManager : IInstallerWindowWebViewDelegate
         {
             public int FailedToLoad;
             public InstallerWindowWebView GetMainWindow() { return null; }
@@ -34,10 +34,13 @@ namespace GarleTro.Tests
             public void OpenWindowWithParams(string windowName, string argsString) { }
         }
 
-        private ScriptingObjectMain NewPage(out IIxneviaInstaller installer, out WebViewController controller, out WindowManager manager)
+        /// <summary>
+        /// The page's API for a run with these arguments, as the program builds it: the factory's
+        /// installer, a WebViewController and the scripting objects it makes for a window.
+        /// </summary>
+        internal static ScriptingObjectMain OpenPage(string[] args, out IIxneviaInstaller installer, out WebViewController controller, out WindowManager manager)
         {
-            File.Delete(Path.Combine(m_Machine.ProgramData, "Setup", "SetupInfo.ini"));
-            Options options = Program.ParseCommandLine(new[] { "Channel=Beta&Partner=12", "-apiurloverride=" + m_Machine.Server.Url });
+            Options options = Program.ParseCommandLine(args);
             installer = IxneviaInstallerFactory.Create(options);
             manager = new WindowManager();
             controller = new WebViewController(manager, options, installer);
@@ -46,6 +49,12 @@ namespace GarleTro.Tests
             // to run the downloads' callbacks (the program's UI thread has).
             SynchronizationContext.SetSynchronizationContext(null);
             return page;
+        }
+
+        private ScriptingObjectMain NewPage(out IIxneviaInstaller installer, out WebViewController controller, out WindowManager manager)
+        {
+            File.Delete(Path.Combine(m_Machine.ProgramData, "Setup", "SetupInfo.ini"));
+            return OpenPage(new[] { "Channel=Beta&Partner=12", "-apiurloverride=" + m_Machine.Server.Url }, out installer, out controller, out manager);
         }
 
         private static void WaitForState(ScriptingObjectMain page, string state)
