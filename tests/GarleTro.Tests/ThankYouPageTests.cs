@@ -25,7 +25,9 @@ namespace GarleTro.Tests
             string path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
             Registry.CurrentUser.CreateSubKey(k_UserChoice).SetValue("Progid", "ChromeHTML");
-            Registry.LocalMachine.CreateSubKey(@"Software\Ixnevia\").SetValue("MUID", "muid-42");
+            RegistryKey ixnevia = Registry.LocalMachine.CreateSubKey(@"Software\Ixnevia\");
+            object machineId = ixnevia.GetValue("MUID");
+            ixnevia.SetValue("MUID", "muid-42");
             Process running = Process.Start(Path.Combine(folder, "firefox"), "60");
             try
             {
@@ -44,6 +46,10 @@ namespace GarleTro.Tests
                 running.Kill();
                 Environment.SetEnvironmentVariable("PATH", path);
                 Registry.CurrentUser.DeleteSubKeyTree(k_UserChoice, false);
+                if (machineId == null)
+                    ixnevia.DeleteValue("MUID", false);
+                else
+                    ixnevia.SetValue("MUID", machineId);
             }
         }
     }
