@@ -15,7 +15,8 @@ namespace GarleTro
 
         /// <summary>
         /// Silent, offline and headless runs go to the native view, which installs with its window
-        /// hidden; the application ends when the view closes. Every other run goes to the web view.
+        /// hidden (shown for an offline run that is not silent); the application ends when the view
+        /// closes. Every other run goes to the web view.
         /// </summary>
         [STAThread]
         public static void Main(string[] args)
@@ -39,6 +40,10 @@ namespace GarleTro
                 s_NativeView.Installer.ShuttingDown += (sender, e) => s_NativeView.Exit();
                 s_NativeView.FormClosed += (sender, e) => Application.ExitThread();
                 s_NativeView.StartInstallProcess();
+                // An offline run that is not silent shows the window, whose Finish button launches
+                // the client; a SYSTEM-account run ends by itself.
+                if (!options.Silent && !options.Headless && !options.RunAsSystemAccount)
+                    OpenIxneviaInstallerWindow();
                 Application.Run();
             }
             else
@@ -48,7 +53,7 @@ namespace GarleTro
         }
 
         /// <summary>
-        /// Brings the native view's window up from a silent run, showing any error it kept.
+        /// Brings the native view's window up from a silent or offline run, showing any error it kept.
         /// </summary>
         public static void OpenIxneviaInstallerWindow()
         {

@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace GarleTro.Tests
@@ -154,6 +157,41 @@ namespace GarleTro.Tests
 
             Assert.Equal("Ixnevia.exe\t-silent -ixneviasilent -frominstaller", File.ReadAllLines(Path.Combine(programFiles, "Ixnevia", "launches.txt")).Single());
             AssertFirstRunListsTheOfflineAppOnce();
+        }
+
+        [Fact]
+        public void OfflineRunThatIsNotSilentShowsTheWindowWhoseFinishButtonLaunchesTheClient()
+        {
+            File.Delete(Path.Combine(m_Machine.ProgramData, "Setup", "SetupInfo.ini"));
+            string programFiles = Path.Combine(Path.GetTempPath(), "pf" + Guid.NewGuid().ToString("N"));
+            string app = NewOfflineFolder(true);
+            string programFilesBefore = Environment.GetEnvironmentVariable("PROGRAMFILES(X86)");
+            Environment.SetEnvironmentVariable("PROGRAMFILES(X86)", programFiles);
+            try
+            {
+                // The program's own start, in this process, so that the view's button can be pressed.
+                var run = new Thread(() => Program.Main(new[] { "Partner=33", "-offline", "-setuppath=" + Path.Combine(app, "GarleTro.exe") })) { IsBackground = true };
+                run.SetApartmentState(ApartmentState.STA);
+                run.Start();
+                Func<InstallerWindowNativeView> view = () => (InstallerWindowNativeView)typeof(Program).GetField("s_NativeView", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Func<Button> finish = () => (Button)typeof(InstallerWindowNativeView).GetField("btnFinish", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view());
+                for (int i = 0; i < 300 && (view() == null || finish().Parent == null); i++)
+                    Thread.Sleep(100);
+
+                Assert.True(view().Visible);
+                var closed = new ManualResetEvent(false);
+                view().FormClosed += (sender, e) => closed.Set();
+                view().Invoke(new Action(() => finish().PerformClick()));
+
+                // The closed view ends the program's loop (as a real run shows); in this process an
+                // earlier test's WinForms use can keep Mono's quit message from that loop.
+                Assert.True(closed.WaitOne(30000), "The view did not close");
+                Assert.Equal("Ixnevia.exe\t", File.ReadAllLines(Path.Combine(programFiles, "Ixnevia", "launches.txt")).Single());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PROGRAMFILES(X86)", programFilesBefore);
+            }
         }
 
         [Fact]
