@@ -82,6 +82,7 @@ namespace GarleTro
                     IxneviaInstallerObj.GoogleAnalyticsHelper.GAnalyticsAuditingEvent(GAuditing.eEventCategories.Installer, k_InstallerExitAuditingEventCaregory, m_ExitReason);
                     m_InstallerCanExitsFreely = true;
                     Close();
+                    return;
                 }
 
                 saveResourcesToDisk(Resources_0.ResourceManager);
@@ -1099,11 +1100,12 @@ namespace GarleTro
 
         private void openAllErrorWindowsForDebuging()
         {
-            // The flag is set only for the first window and cleared right after it opens, then the
+            // The flag is set only for the first window and put back right after it opens, then the
             // remaining windows open.
+            bool isDotNet45Setup = IxneviaInstaller.IsdotNet45Setup;
             IxneviaInstaller.IsdotNet45Setup = true;
             MessageBoxWindow.OpenErrorWindowAsync(eInstallerErrorCode.DotNetPrerequisuiteError, this.panelTopContainer, this.IxneviaInstallerObj);
-            IxneviaInstaller.IsdotNet45Setup = false;
+            IxneviaInstaller.IsdotNet45Setup = isDotNet45Setup;
             MessageBoxWindow.OpenErrorWindowAsync(eInstallerErrorCode.ServerConnectionError, this.panelTopContainer, this.IxneviaInstallerObj);
             MessageBoxWindow.OpenErrorWindowAsync(eInstallerErrorCode.GeneralInstallationError, this.panelTopContainer, this.IxneviaInstallerObj);
             MessageBoxWindow.OpenErrorWindowAsync(eInstallerErrorCode.DotNetPrerequisuiteError, this.panelTopContainer, this.IxneviaInstallerObj);

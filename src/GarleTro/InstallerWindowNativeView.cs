@@ -127,6 +127,7 @@ namespace GarleTro
                     Installer.Analytics.InstallerExit(m_ExitReason);
                     m_InstallerCanExitsFreely = true;
                     Close();
+                    return;
                 }
                 saveResourcesToDisk(Resources_0.ResourceManager);
                 panelOptions.BackgroundImage = Resources_0.OptionsBackground_0;
@@ -845,11 +846,11 @@ namespace GarleTro
 
         private void openAllErrorWindowsForDebuging()
         {
-            // The flag is switched so the prerequisite dialog is shown in both of its variants,
-            // then later dialogs run with it off.
+            // The flag is switched on for the first prerequisite dialog, then put back as it was.
+            bool isDotNetSetup = Installer.IsdotNetSetup;
             Installer.IsdotNetSetup = true;
             MessageBoxWindowNative.OpenErrorWindowAsync(Enums.eInstallerErrorCode.DotNetPrerequisitesError, panelTopContainer, Installer);
-            Installer.IsdotNetSetup = false;
+            Installer.IsdotNetSetup = isDotNetSetup;
             MessageBoxWindowNative.OpenErrorWindowAsync(Enums.eInstallerErrorCode.ServerConnectionError, panelTopContainer, Installer);
             MessageBoxWindowNative.OpenErrorWindowAsync(Enums.eInstallerErrorCode.GeneralInstallationError, panelTopContainer, Installer);
             MessageBoxWindowNative.OpenErrorWindowAsync(Enums.eInstallerErrorCode.DotNetPrerequisitesError, panelTopContainer, Installer);

@@ -170,7 +170,9 @@ namespace GarleTro
 
         private void webBrowserControl_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            if (_failedToLoadWebApp)
+            // A modal window is already showing when the page completes a second time (frames, or
+            // a new navigation).
+            if (_failedToLoadWebApp || (_properties.IsModal && Visible))
             {
                 return;
             }

@@ -1286,7 +1286,7 @@ namespace GarleTro
             {
                 if (subKeys[i].StartsWith("v"))
                 {
-                    var baseKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\" + subKeys[i]);
+                    using var baseKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\" + subKeys[i]);
                     if (baseKey != null)
                     {
                         var installedValue = baseKey.GetValue("Install");
@@ -1301,7 +1301,7 @@ namespace GarleTro
                             var subKeys2 = baseKey.GetSubKeyNames();
                             for (var j = 0; j < subKeys2.Length; j++)
                             {
-                                var baseKey2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\" + subKeys[i] + "\\" + subKeys2[j]);
+                                using var baseKey2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\" + subKeys[i] + "\\" + subKeys2[j]);
                                 if (baseKey2 != null)
                                 {
                                     var parseVersion = parseNetVersionRegisteryFolder(baseKey2, subKeys[i].Substring(1, subKeys[i].Length - 1) + " " + subKeys2[j]);
@@ -3080,7 +3080,7 @@ namespace GarleTro
         /// </summary>
         public static void WriteResourceToFile(Assembly assembly, string resname, string path)
         {
-            Stream input = assembly.GetManifestResourceStream(resname);
+            using Stream input = assembly.GetManifestResourceStream(resname);
 
             if (input != null)
             {

@@ -38,7 +38,7 @@ namespace GarleTro.Helpers
                 i++;
             } while (File.Exists(filename) && i <= kMaxFilenameGenTries);
 
-            if (i == kMaxFilenameGenTries)
+            if (File.Exists(filename))
                 return false;
 
             return true;

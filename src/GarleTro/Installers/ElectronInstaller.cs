@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace GarleTro.Installers
@@ -169,7 +170,7 @@ namespace GarleTro.Installers
             catch (Exception e)
             {
                 _logger.LogErrorEx("install electron app error", e);
-                _state = eInstallerState.ErrorState;
+                InstallerState = eInstallerState.ErrorState;
                 _instllationResultCallback?.Invoke(eIxneviaInstallationResult.SetupExtractError);
             }
         }
@@ -192,8 +193,8 @@ namespace GarleTro.Installers
             }
             catch (Exception e)
             {
-                _downloadLocation = string.Empty;
                 _logger.LogErrorEx($"fail to start download electron setup {Options.ZenleNexUrl}' to: {_downloadLocation} ", e);
+                _downloadLocation = string.Empty;
                 throw e;
             }
         }
@@ -258,7 +259,7 @@ namespace GarleTro.Installers
             var targetArg = !string.IsNullOrEmpty(GlobalParamters.TargetPath) ? $"/d=\"{GlobalParamters.TargetPath}\"" : "";
             var arguments = $"{setupArgs} {targetArg}";
 
-            var process = Options.RunSetupAsUser ? this.RunAsUser(arguments) : this.RunAsAdmin(arguments);
+            using var process = Options.RunSetupAsUser ? this.RunAsUser(arguments) : this.RunAsAdmin(arguments);
 
             if (process == null)
             {
@@ -301,16 +302,20 @@ namespace GarleTro.Installers
 
         private Process RunAsUser(string arguments)
         {
+            var launched = false;
             try
             {
                 _logger.LogInfo("Run setup as user");
                 Helpers.SystemUtility.ExecuteProcessUnElevated(_downloadLocation, arguments, "");
+                launched = true;
                 _logger.LogInfo("wait to setup..");
-                var setupProcess = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(_downloadLocation)).First();
+                Process setupProcess = null;
+                SpinWait.SpinUntil(() => (setupProcess = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(_downloadLocation)).FirstOrDefault()) != null, SetupTimeoutError);
                 setupProcess.EnableRaisingEvents = true;
                 return setupProcess;
             }
-            catch (Exception e)
+            // Once the setup was started, it is not started a second time as admin.
+            catch (Exception e) when (!launched)
             {
                 _logger.LogErrorEx("error running setup as user, trying as admin", e);
                 return this.RunAsAdmin(arguments);

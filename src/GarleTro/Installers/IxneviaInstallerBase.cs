@@ -106,16 +106,17 @@ namespace GarleTro.Installers
 
             set
             {
-                var prevState = _state;
+                eInstallerState prevState;
                 lock (_sync)
                 {
+                    prevState = _state;
                     if (_state == value)
                         return;
 
                     _state = value;
                 }
 
-                OnInstallerStateChanged(prevState, _state);
+                OnInstallerStateChanged(prevState, value);
             }
         }
 
