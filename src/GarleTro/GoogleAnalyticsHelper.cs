@@ -64,10 +64,10 @@ namespace GarleTro
             // overrides the key.
             DefaultExtraData[nameof(OSInfoHelper.OSBuild)] =
                 OSInfoHelper.GetOsVerByKernelDllStr();
+            TryExtractingCurrentVersion();
         }
         /// <summary>
-        /// Fills _currentVersion from the executing assembly. Until this runs, counters are
-        /// enqueued with a null version.
+        /// Fills _currentVersion from the executing assembly, once, from the constructor.
         /// </summary>
         private void TryExtractingCurrentVersion()
         {

@@ -40,14 +40,17 @@ namespace GarleTro
 
         static InternetConnectionHelper()
         {
-            // Starts optimistic, so no change event fires until a check actually fails.
+            // Starts optimistic, so no change event fires until a check actually fails or the
+            // adapter is found disconnected.
             m_ConnectedToTheInternet = true;
+            m_InternetConnectionAdapterIsConnected = true;
             // Static constructor: polling starts on first use of any member of this class.
             StartInternetAdapterConnectionTimer();
         }
 
         public static void StartInternetAdapterConnectionTimer()
         {
+            m_InternetConnectionCheckingTimer?.Dispose();
             m_InternetConnectionCheckingTimer = new Timer(obj => { checkNetworkAdapterPoll(); }, null, 1000, 1000);
         }
 
@@ -212,7 +215,7 @@ namespace GarleTro
 
         public static bool PingTest(string i_Url)
         {
-            Ping pingSender = new Ping();
+            using Ping pingSender = new Ping();
 
             try
             {

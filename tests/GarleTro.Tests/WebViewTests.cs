@@ -7,6 +7,7 @@ using GarleTro.NormeTra;
 using GarleTro.OWCommandLine;
 using GarleTro.WebApp.API;
 using GarleTro.WebApp.Manifest;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace GarleTro.Tests
@@ -172,6 +173,19 @@ namespace GarleTro.Tests
             Assert.Contains("\"windows\"", page.utils.GetFileContent("manifest.json"));
             Assert.Equal(string.Empty, page.utils.GetFileContent("../GarleTro.exe.config"));
             Assert.Equal(string.Empty, page.utils.GetFileContent("/etc/hostname"));
+        }
+
+        [Fact]
+        public void PageHidesOnlyTheShortcutWhoseOptionIsSet()
+        {
+            IIxneviaInstaller installer;
+            WebViewController controller;
+            WindowManager manager;
+            ScriptingObjectMain page = OpenPage(new[] { "Channel=Beta&Partner=12", "-apiurloverride=" + m_Machine.Server.Url, "-disableappshortcut" }, out installer, out controller, out manager);
+
+            JObject elements = JObject.Parse((string)page.information.UIElementOptions);
+            Assert.True((bool)elements["desktopShortcut"]);
+            Assert.False((bool)elements["appShortcut"]);
         }
 
         [Fact]

@@ -28,6 +28,7 @@ namespace GarleTro.OWCommandLine
         public bool TestDotNet { get; set; }
         public bool ShowScriptErrors { get; set; }
         public bool DisableAppShortcut { get; set; }
+        public bool DisableDesktopShortcut { get; set; }
         public bool DisableChangeLocation { get; set; }
         public bool HasCustomPromoPages { get; set; }
         public int PartnerCustomizationLevel { get; set; }

@@ -68,7 +68,7 @@ namespace GarleTro.WareDetection
                 {
                     FileInfo fi = new FileInfo(exePath);
                     game.InstallPath = gameManifest.InstallLocation;
-                    game.DateModified = DateHelper.ConvertToUnixTimestamp(fi.LastAccessTimeUtc);
+                    game.DateModified = DateHelper.ConvertToUnixTimestamp(fi.LastWriteTimeUtc);
                 } catch { }
 
                 return true;

@@ -197,23 +197,24 @@ namespace GarleTro.WareDetection
                     return _steamGamesFolders;
                 }
 
-                _steamGamesFolders = new List<string>();
+                // Built aside and published whole, so the unlocked check never sees it half filled.
+                var steamGamesFolders = new List<string>();
 
                 try
                 {
                     var installPath = GetSteamInstallPath();
                     if (string.IsNullOrEmpty(installPath) || !Directory.Exists(installPath))
                     {
-                        return _steamGamesFolders;
+                        return _steamGamesFolders = steamGamesFolders;
                     }
 
                     // The Steam install folder is always the first library.
-                    _steamGamesFolders.Add(SanitizePath(installPath));
+                    steamGamesFolders.Add(SanitizePath(installPath));
 
                     var vdfPath = Path.Combine(installPath, $"steamapps{Path.DirectorySeparatorChar}libraryfolders.vdf");
                     if (!File.Exists(vdfPath))
                     {
-                        return _steamGamesFolders;
+                        return _steamGamesFolders = steamGamesFolders;
                     }
 
                     // Every double-tab token that names an existing folder is taken as a library.
@@ -231,11 +232,11 @@ namespace GarleTro.WareDetection
                                 continue;
 
                             }
-                            if (_steamGamesFolders.Contains(tempPath))
+                            if (steamGamesFolders.Contains(tempPath))
                             {
                                 continue;
                             }
-                            _steamGamesFolders.Add(tempPath);
+                            steamGamesFolders.Add(tempPath);
                         }
                     }
                 }
@@ -244,10 +245,10 @@ namespace GarleTro.WareDetection
                     Console.WriteLine("Error while trying to get steam libraries: " + e.Message);
                     // The empty list stays cached after an error, so later calls do not retry
                     // unless force is passed.
-                    _steamGamesFolders = new List<string>();
+                    steamGamesFolders = new List<string>();
                 }
 
-                return _steamGamesFolders;
+                return _steamGamesFolders = steamGamesFolders;
             }
         }
     }

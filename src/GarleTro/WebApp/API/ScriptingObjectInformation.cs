@@ -224,7 +224,7 @@ namespace GarleTro.WebApp.API
             {
                 var elements = new
                 {
-                    desktopShortcut = !_options.DisableAppShortcut,
+                    desktopShortcut = !_options.DisableDesktopShortcut,
                     appShortcut = !_options.DisableAppShortcut,
                     changeLocation = !_options.DisableChangeLocation
                 };

@@ -266,12 +266,14 @@ namespace GarleTro.WebApp.API.DelegateHandlers
                             }
                             catch (Exception e)
                             {
+                                _logger.LogErrorEx($"Failed to call {eventName} in the page", e);
                             }
                         }
                     ));
             }
             catch (Exception e)
             {
+                _logger.LogErrorEx($"Failed to call {eventName} in the page", e);
             }
         }
 

@@ -96,6 +96,7 @@ namespace GarleTro.WebApp.API.DelegateHandlers
                 object scriptResult = _webBrowser.Document.InvokeScript(kJSCallbackQueryClose);
                 if (scriptResult == null)
                 {
+                    _controller.OnBeforeClosing();
                     return;
                 }
 
