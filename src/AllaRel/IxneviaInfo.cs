@@ -241,6 +241,7 @@ namespace AllaRel
             internal set 
             { 
                 m_CurrentVersion = value;
+                m_ShorterCurrentVersion = null;
                 // Writes on every assignment, even if the value did not change; WriteValueError is
                 // raised when the write fails.
                 WriteValue(k_GENERALSECTION, "CurrentVersion", m_CurrentVersion);
@@ -267,8 +268,7 @@ namespace AllaRel
         {
             get
             {
-                // Computed once and cached, so a later change to CurrentVersion is not reflected
-                // here.
+                // Computed once and cached; setting CurrentVersion clears the cache.
                 if (string.IsNullOrEmpty(m_ShorterCurrentVersion))
                 {
                     string[] versionArray = CurrentVersion.Split('.');
@@ -574,10 +574,10 @@ namespace AllaRel
                 }
             }
 
-            // Clears trailing slots up to kNumberOfReleaseVersionsWritten so that removed entries
-            // do not reappear on the next load. Example: with 3 entries, slots 4 and 5 are written
-            // as null.
-            for (int i = m_InstalledVersions.Count; i < kNumberOfReleaseVersionsWritten; i++)
+            // Clears trailing slots up to kNumberOfReleaseVersionsWritten, and always the slot after
+            // the last entry, so that removed entries do not reappear on the next load. Example:
+            // with 3 entries, slots 4 and 5 are written as null.
+            for (int i = m_InstalledVersions.Count; i < Math.Max(kNumberOfReleaseVersionsWritten, m_InstalledVersions.Count + 1); i++)
             {
                 WriteValue(k_INSTALLEDVERSIONSSECTION, (i + 1).ToString(), null);
             }
@@ -617,7 +617,7 @@ namespace AllaRel
                 }
             }
 
-            for (int i = m_RevokedVersions.Count; i < kNumberOfReleaseVersionsWritten; i++)
+            for (int i = m_RevokedVersions.Count; i < Math.Max(kNumberOfReleaseVersionsWritten, m_RevokedVersions.Count + 1); i++)
             {
                 WriteValue(k_REVOKEDVERSIONSSECTION, (i + 1).ToString(), null);
             }
@@ -866,9 +866,7 @@ namespace AllaRel
                 {
                     try
                     {
-                        // "hh" is a 12-hour field with no AM/PM designator, so hours 13 to 23 do
-                        // not match this pattern.
-                        dateTime = DateTime.ParseExact(dateStr, "dd/MM/yyyy hh:mm:ss", CultureInfo.InvariantCulture);
+                        dateTime = DateTime.ParseExact(dateStr, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                     }
                     catch (Exception ex)
                     {

@@ -98,7 +98,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
         }
 
         /// <summary>
-        /// Returns null when the count query fails, otherwise one entry per device; the unmanaged
+        /// Returns null when a query fails, otherwise one entry per device; the unmanaged
         /// buffer is freed before returning.
         /// </summary>
         public static RAWINPUTDEVICELIST[] GetAllRawDevices()
@@ -119,6 +119,11 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
 
             //now call this function again to get to actually populate the list
             result = GetRawInputDeviceList(pRawInputDeviceList, ref deviceCount, dwSize);
+            if (result == uint.MaxValue) //error, e.g. a device was attached since the count query
+            {
+                Marshal.FreeHGlobal(pRawInputDeviceList);
+                return null;
+            }
             
             RAWINPUTDEVICELIST[] rawInputDeviceList = new RAWINPUTDEVICELIST[deviceCount];
             // Each entry sits at base + dwSize * i, e.g. with 16-byte entries the third one starts
@@ -200,9 +205,9 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
                                     // out.
                                     if (vendor != 0 && id != 0)
                                     {
-                                        // The key joins the two decimal numbers with no separator,
-                                        // e.g. vendor 1133 and product 49271 give "113349271".
-                                        string key = vendor.ToString() + id.ToString();
+                                        // The key joins the two decimal numbers with a separator,
+                                        // e.g. vendor 1133 and product 49271 give "1133:49271".
+                                        string key = vendor.ToString() + ":" + id.ToString();
                                         if (tempDictionary.ContainsKey(key))
                                         {
                                             InputDeviceInfo existingHe = tempDictionary[key];

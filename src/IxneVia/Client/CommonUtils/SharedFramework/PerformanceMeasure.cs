@@ -53,7 +53,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework
             }
             else
             {
-                Result = DateTime.Now.Millisecond;
+                Result = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             }
             return Result;
         }

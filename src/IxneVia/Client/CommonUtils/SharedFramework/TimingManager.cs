@@ -25,7 +25,7 @@ namespace IxneVia.Client.CommonUtils.SharedFramework {
                 // removing the entry pairs each start with one end.
                 TimingToken startTiming = m_Timestamps[i_Id];
                 m_Timestamps.Remove(i_Id);
-                return startTiming - CurrentTime;
+                return CurrentTime - startTiming;
             }
 
         }
