@@ -139,48 +139,62 @@ namespace GarleTro
 
         public static bool CheckingInternetConnectivityInProgress { get; set; }
 
+        private static readonly object s_ConnectivityCheckLock = new object();
+
         public static void CheckInternetConnectivityAsync()
         {
             // Only one ping loop runs at a time. A request made during a run sets the retry flag,
             // which grants the loop one more full round of tries.
-            if (!CheckingInternetConnectivityInProgress)
+            lock (s_ConnectivityCheckLock)
             {
-                CheckingInternetConnectivityInProgress = true;
+                if (!CheckingInternetConnectivityInProgress)
+                {
+                    CheckingInternetConnectivityInProgress = true;
 
-                AsyncAction asyncAction = new AsyncAction(() =>
-                    {
-                        // Up to 10 failed pings per round, with sleeps growing by 500 ms each
-                        // time: 500, 1000, ... 5000 ms, about 27.5 s in total, plus up to 30 s
-                        // timeout for each ping.
-                        for (int iTry = 0; iTry <= 10;)
+                    AsyncAction asyncAction = new AsyncAction(() =>
                         {
-                            if (PingTest(k_IxneviaDownloadUrl))
+                            // Up to 10 failed pings per round, with sleeps growing by 500 ms each
+                            // time: 500, 1000, ... 5000 ms, about 27.5 s in total, plus up to 30 s
+                            // timeout for each ping.
+                            for (int iTry = 0; iTry <= 10;)
                             {
-                                ConnectedToTheInternet = true;
-                                break;
-                            }
-                            else
-                            {
-                                ConnectedToTheInternet = false;
-                                iTry++;
-                                System.Threading.Thread.Sleep(500 * iTry);
-
-                                if (iTry == 10 && CheckInternetConnectivityRetryRequest)
+                                if (PingTest(k_IxneviaDownloadUrl))
                                 {
-                                    CheckInternetConnectivityRetryRequest = false;
-                                    iTry = 0;
+                                    ConnectedToTheInternet = true;
+                                    break;
+                                }
+                                else
+                                {
+                                    ConnectedToTheInternet = false;
+                                    iTry++;
+                                    System.Threading.Thread.Sleep(500 * iTry);
+
+                                    if (iTry == 10 && CheckInternetConnectivityRetryRequest)
+                                    {
+                                        CheckInternetConnectivityRetryRequest = false;
+                                        iTry = 0;
+                                    }
                                 }
                             }
-                        }
-                        CheckingInternetConnectivityInProgress = false;
-                    });
-                // Delegate BeginInvoke runs the loop on a thread-pool thread on .NET Framework, so
-                // the caller is not blocked.
-                asyncAction.BeginInvoke(null, null);
-            }
-            else
-            {
-                CheckInternetConnectivityRetryRequest = true;
+                            lock (s_ConnectivityCheckLock)
+                            {
+                                CheckingInternetConnectivityInProgress = false;
+                                // A request raised after the round's last retry check starts a new round.
+                                if (CheckInternetConnectivityRetryRequest && !ConnectedToTheInternet)
+                                {
+                                    CheckInternetConnectivityRetryRequest = false;
+                                    CheckInternetConnectivityAsync();
+                                }
+                            }
+                        });
+                    // Delegate BeginInvoke runs the loop on a thread-pool thread on .NET Framework, so
+                    // the caller is not blocked.
+                    asyncAction.BeginInvoke(null, null);
+                }
+                else
+                {
+                    CheckInternetConnectivityRetryRequest = true;
+                }
             }
         }
 
