@@ -157,8 +157,8 @@ namespace GarleTro
         {
             if (Offline)
                 return;
-            string str = i_Analytic.ToString();
-            LogInfo("Ixnevia setup - Auditing to analyticsnew " + str);
+            string counterName = i_Analytic.ToString();
+            LogInfo("Ixnevia setup - Auditing to analyticsnew " + counterName);
 
             var combinedExtra = new Dictionary<string, string>(DefaultExtraData);
 
@@ -171,7 +171,7 @@ namespace GarleTro
             }
 
             // Same as the overload above, but carries a numeric value such as the download speed.
-            IxneviaAPI.EnqueueAddCounter(_currentVersion, "", PartnerID, str, "", value: value,
+            IxneviaAPI.EnqueueAddCounter(_currentVersion, "", PartnerID, counterName, "", value: value,
                 extra: combinedExtra);
         }
 
@@ -196,14 +196,14 @@ namespace GarleTro
         /// </summary>
         private string fixCounterName(string i_CounterName)
         {
-            string str = "";
+            string prefix = "";
             if (m_SilentMode)
-                str = "Silent_";
-            else if (SettingsCommon.Basic.AnalyticsParameters.Value == "TeamSpeakClient")
-                str = "TeamSpeak_";
+                prefix = IxneviaInstaller.k_SilentInstallPrefix;
+            else if (SettingsCommon.Basic.AnalyticsParameters.Value == IxneviaInstaller.k_TeamSpeakClientAnalyticsIdentifyer)
+                prefix = IxneviaInstaller.k_TeamSpeakInstallPrefix;
             else
-                str = "Manual_";
-            return str + i_CounterName.Replace(' ', '_');
+                prefix = IxneviaInstaller.k_ManualInstallPrefix;
+            return prefix + i_CounterName.Replace(' ', '_');
         }
 
         internal void IxneviaAPIAuditFinishInstaller(
@@ -292,11 +292,11 @@ namespace GarleTro
             // Zero or negative rates are not reported, for example when nothing was measured.
             if (i_AverageDownloadRate <= 0.0)
                 return;
-            string str1 = TelviZa.CommonUpdaterMethods.ConvertAverageDownloadRateToBulkRate(i_AverageDownloadRate);
+            string downloadRateBand = TelviZa.CommonUpdaterMethods.ConvertAverageDownloadRateToBulkRate(i_AverageDownloadRate);
             IxneviaAPIAuditingEvent(eIxneviaAnalytics.installer_download_speed, i_AverageDownloadRate, null);
             // i_SendToOWAuditing is false here because the raw rate was already sent as a counter
             // just above.
-            GAnalyticsAuditingEvent(eEventCategories.Installer, "Setup Download Rate", str1, false);
+            GAnalyticsAuditingEvent(eEventCategories.Installer, "Setup Download Rate", downloadRateBand, false);
             try
             {
                 if (string.IsNullOrEmpty(SetupUrl))
@@ -304,7 +304,7 @@ namespace GarleTro
                 // Only the host is reported, so speeds can be grouped per download server. A
                 // malformed URL throws and is logged by the catch.
                 string host = new Uri(SetupUrl).Host;
-                GAnalyticsAuditingEvent(eEventCategories.HostingSpeeds, host, str1, false);
+                GAnalyticsAuditingEvent(eEventCategories.HostingSpeeds, host, downloadRateBand, false);
             }
             catch (Exception ex)
             {

@@ -78,7 +78,7 @@ namespace GarleTro
                 // matches a state reached before the handlers were attached. If Invoke throws, for
                 // example because the panel's handle does not exist yet, the handler is called
                 // directly on this thread instead.
-                panelTopContainer.Invoke(new SomeAction(() =>
+                panelTopContainer.Invoke(new Action(() =>
                 {
                     m_IxneviaInstaller_InstallerStateChanged(null, eventArgs);
                 }));
@@ -212,7 +212,7 @@ namespace GarleTro
 
         private void downloadSetup()
         {
-            panelTopContainer.Invoke(new SomeAction(() =>
+            panelTopContainer.Invoke(new Action(() =>
                 {
                     Installer.GlobalParamters.TargetPath = panelOptions.TargetPath;
                     Installer.GlobalParamters.LaunchOnWindowsStarts = panelOptions.ShouldLaunchWhenWindowsStarts;
@@ -256,7 +256,7 @@ namespace GarleTro
             {
                 try
                 {
-                    panelTopContainer.Invoke(new SomeAction(() =>
+                    panelTopContainer.Invoke(new Action(() =>
                         {
                             if (e.FileDownloadProgress.FirstTimeProgressChanged)
                             {
@@ -381,14 +381,14 @@ namespace GarleTro
             {
                 case eInstallerState.FetchingSetupLink:
                     SetControlPropertyThreadSafe(btnAgree, "Enabled", false);
-                    panelTopContainer.Invoke(new SomeAction(() =>
+                    panelTopContainer.Invoke(new Action(() =>
                        {
                            DownloadingToolTip.SetToolTip(tableLayoutPanel1, "");
                            lblProgress.Text = Common.lbl_Progress_Initializing;
                        }));
                     break;
                 case eInstallerState.Initialized:
-                    panelTopContainer.Invoke(new SomeAction(() =>
+                    panelTopContainer.Invoke(new Action(() =>
                         {
                             string clientVersion = Installer.CurrentlyInstalledVersion();
                             int result = VersionUtil.Compare(clientVersion, Installer.SetupVersion);
@@ -517,7 +517,7 @@ namespace GarleTro
 
         internal void Exit()
         {
-            panelTopContainer.Invoke(new SomeAction(() =>
+            panelTopContainer.Invoke(new Action(() =>
                 {
                     installerIsReadyToExit();
                     Close();
@@ -623,7 +623,7 @@ namespace GarleTro
                 {
                     if (!Installer.IsSilentInstall)
                     {
-                        panelTopContainer.Invoke(new SomeAction(() =>
+                        panelTopContainer.Invoke(new Action(() =>
                                                                     {
                                                                         lblProgress.Text = "Installing .NET Framework";
                                                                     }));
@@ -682,7 +682,7 @@ namespace GarleTro
 
         private void setInstallerButtonsToFinishState()
         {
-            panelTopContainer.Invoke(new SomeAction(() =>
+            panelTopContainer.Invoke(new Action(() =>
             {
                 tableLayoutPanel1.Controls.Remove(lblProgress);
                 tableLayoutPanel1.Controls.Remove(progressBar);
@@ -707,7 +707,7 @@ namespace GarleTro
         {
             initInstallerBrowser();
             SetControlPropertyThreadSafe(lblFinished, "Text", "");
-            panelTopContainer.Invoke(new SomeAction(() =>
+            panelTopContainer.Invoke(new Action(() =>
                  {
                      tableLayoutPanel1.Controls.Remove(progressBar);
                      tableLayoutPanel1.Controls.Remove(lblProgress);
@@ -823,7 +823,7 @@ namespace GarleTro
                 LastInstallerErrorCode = i_InstallerErrorCode;
                 try
                 {
-                    panelTopContainer.BeginInvoke(new SomeAction(() =>
+                    panelTopContainer.BeginInvoke(new Action(() =>
                                                          {
                                                              // A server connection error while the machine is
                                                              // offline is recorded as NoInternetConnection
@@ -961,7 +961,6 @@ namespace GarleTro
                 control.GetType().InvokeMember(propertyName, BindingFlags.SetProperty, null, control, new object[] { propertyValue });
             }
         }
-        public delegate void SomeAction();
 
         public void LogInfo(string i_LogLine)
         {

@@ -25,6 +25,7 @@ using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.IxneviaAPI.DTOs;
 using IxneVia.Client.API;
 using IxneVia.Client.CommonUtils;
+using IxneVia.BL.Interfaces.Enums;
 using GarleTro;
 using GarleTro.Enums;
 using GarleTro.Helpers;
@@ -1005,7 +1006,7 @@ namespace GarleTro
                 {
                     // For this partner id, a silent install starts the executable as a plain child
                     // process instead of through Task Scheduler.
-                    if (i_Silent && PartnerID == 3337)
+                    if (i_Silent && PartnerID == (int)ePartnerID.TeamSpeak)
                     {
                         use_task = false;
                         LauchIxneviaAsNewProcess(arguments);
@@ -3658,9 +3659,7 @@ namespace GarleTro
                 Logger.LogErrorEx("Failed to copy FirstRun.xml", ex);
             }
 
-            var opkFilesPattern = "*.opk";
-
-            foreach (var file in Directory.GetFiles(installerDirectory, opkFilesPattern))
+            foreach (var file in Directory.GetFiles(installerDirectory, kOPKFilesPattern))
             {
                 try
                 {
