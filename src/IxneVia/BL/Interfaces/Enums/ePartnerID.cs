@@ -1,13 +1,3 @@
-using System.Web;
-using System.Management;
-using System.Web.UI;
-using System.Drawing;
-using System.Security;
-using System.Windows.Forms;
-using IxneVia.BL.Interfaces.Enums;
-using Ionic.Zip;
-namespace IxneVia.Client.API {public enum eFileType : int {Content = 0, IconRegular = 1, IconMouseOver = 2, LargeImage = 3, SmallImage = 4, AppImage = 5, Image = 6}
-}
 namespace IxneVia.BL.Interfaces.Enums {
 ///<summary>
 /// Ixnevia Partner IDs
