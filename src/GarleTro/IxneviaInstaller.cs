@@ -2986,6 +2986,10 @@ namespace GarleTro
                     m_InstallerState = value;
                 }
 
+                // This fires before the state action starts, so handlers hear of this state
+                // before any state that the action moves on to.
+                onInstallerStateChanged();
+
                 switch (value)
                 {
                     case eInstallerState.DownloadingSetup:
@@ -3028,11 +3032,6 @@ namespace GarleTro
                     default:
                         break;
                 }
-
-                // This fires after the state action has started. Handlers see the state as it
-                // stands at that point, which an action that already moved the state on may have
-                // changed.
-                onInstallerStateChanged();
             }
         }
         private void onInstallerStateChanged()
