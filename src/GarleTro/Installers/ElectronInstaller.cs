@@ -311,7 +311,7 @@ namespace GarleTro.Installers
                 _logger.LogInfo("wait to setup..");
                 Process setupProcess = null;
                 SpinWait.SpinUntil(() => (setupProcess = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(_downloadLocation)).FirstOrDefault()) != null, SetupTimeoutError);
-                setupProcess.EnableRaisingEvents = true;
+                // Null when the setup never showed up; LaunchSetup reports that and sets the events.
                 return setupProcess;
             }
             // Once the setup was started, it is not started a second time as admin.
